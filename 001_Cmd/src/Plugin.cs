@@ -1,0 +1,125 @@
+using KubeOps.Commons.Interface.Fio;
+using KubeOps.Commons.Interface.Logging;
+using KubeOps.Commons.Interface.Plugin.V1;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Schema;
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+namespace Cmd
+{
+    public class Info : IPluginInfo
+    {
+        public object GetInstance(int version)
+        {
+            // The platform check comes before the version check, so a non-Linux host fails even
+            // for a supported version.
+            if (!RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+            {
+                throw new Exception("OS not Support yet. Please make sure you are using a Linux operating system.");
+            }
+            if (version == 1)
+            {
+                return new V1();
+            }
+            else
+            {
+                throw new Exception("Plugin Print APIVersion not supported: " + version);
+            }
+        }
+
+        public IList<int> GetVersionInfo(IList<int> versionList)
+        {
+            // This adds to the caller's list and returns that same list, so supported versions
+            // build up across plugins.
+            versionList.Add(1);
+            return versionList;
+        }
+    }
+
+    public class V1 : IPlugin
+    {
+        public string GetName()
+        {
+            return "cmd";
+        }
+
+        public string GetVersion()
+        {
+            return "0.2.0";
+        }
+
+        public void Lint(ISandbox sandbox, ITree parameter)
+        {
+            // The schema is parsed again on every Lint call.
+            JSchema openapi = JSchema.Parse(@"{
+                'type': 'object',
+                'properties': {
+                    'command': {
+                        'type': 'string'
+                    },
+                    'sudo': {
+                        'oneof':[
+                            {
+                                'type': 'string',
+                                'enum': [
+                                    'true',
+                                    'false'
+                                ]
+                            },
+                            {
+                                'type': 'boolean'
+                            }
+                        ]
+                    },
+                    'sudoPassword': {
+                        'type': 'string'
+                    }
+                },
+                'additionalProperties': false,
+                'required': [
+                   'command'
+                ]
+            }");
+            IList<string> validationEvents;
+            // The schema rejects keys other than command, sudo and sudoPassword, and requires
+            // command.
+            if (!((JToken)parameter.Map).IsValid(openapi, out validationEvents))
+            {
+                // Every validation message is logged before the single exception is thrown, so all
+                // problems show up in one pass.
+                foreach (var s in validationEvents)
+                {
+                    sandbox.GetLoggingManager().Error("default", s);
+                }
+                throw new Exception("Validation for Plugin " + GetName() + " failed");
+            }
+        }
+
+        public void Run(ISandbox sandbox, ITree parameter)
+        {
+            // Parameters are validated before anything runs, so invalid settings never reach the
+            // shell plugin.
+            Lint(sandbox, parameter);
+            sandbox.GetLoggingManager();
+
+            sandbox.GetLoggingManager().Info(ILogging.channelDefault, "run cmd plugin");
+            // The plugin name is the last path segment of SHELL, so "/bin/bash" becomes "bash" and
+            // the command goes to the "bash" plugin.
+            var m = Environment.GetEnvironmentVariable("SHELL").Split('/');
+            var shell = m[m.Length - 1];
+            try
+            {
+                sandbox.GetLoggingManager().Info(ILogging.channelDefault, "use plugin " + shell + " if available");
+                // Any failure from the shell plugin is logged, not rethrown, so Run still returns
+                // normally.
+                sandbox.RunPlugin(shell, parameter);
+            }
+            catch (Exception e)
+            {
+                sandbox.GetLoggingManager().Error(ILogging.channelDefault, "plugin cmd : " + e.Message);
+            }
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using Mivavia.Fio;
+using Mivavia.Taskrunner;
+using System;
+
+namespace Mivavia.Project.BatchEngine.Data
+{
+    /// <summary>
+    /// Like LintData but for a run pass; the finish flag only moves from false to true.
+    /// </summary>
+    class RunData
+    {
+        readonly string apiversion = string.Empty;
+        readonly IFile fiofile;
+        readonly Manager batchEngine;
+        bool finish = false;
+
+        public string APIVersion { get { return apiversion; } }
+        public IFile FIOFile { get { return fiofile; } }
+        public Manager BatchEngine { get { return batchEngine; } }
+
+        /// <summary>
+        /// Rejects an empty apiversion; a null apiversion fails on Length before this check can
+        /// report it.
+        /// </summary>
+        public RunData(string apiversion, IFile fiofile, Manager batchengine)
+        {
+            if (apiversion.Length == 0) { throw new ArgumentNullException("apiversion is empty"); }
+            this.apiversion = apiversion;
+            this.fiofile = fiofile;
+            this.batchEngine = batchengine;
+        }
+
+        public void Finish()
+        {
+            finish = true;
+        }
+
+        public bool IsFinish()
+        {
+            return finish;
+        }
+
+    }
+}

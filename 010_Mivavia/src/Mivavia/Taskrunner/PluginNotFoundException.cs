@@ -1,0 +1,14 @@
+using System;
+
+namespace Mivavia.Taskrunner
+{
+    /// <summary>
+    /// Carries no message; the type alone marks the case.
+    /// </summary>
+    public class PluginNotFoundException : Exception
+    {
+        public PluginNotFoundException()
+        {
+        }
+    }
+}
