@@ -20,7 +20,7 @@ namespace Print
 
     public void Run(ISandbox sandbox, ITree parameter)
     {
-      sandbox.GetLoggingManager().AddChannel("plugin-print", LoggingLevel.Information);
+      sandbox.GetLoggingManager().AddChannel("plugin-print", LoggingLevel.Info);
       var dbg = sandbox.GetLoggingManager();
       // The observer sends "plugin-print" output to standard output.
       sandbox.GetLoggingManager().AddChannelObserver("plugin-print",new DefaultObserverStdout());
