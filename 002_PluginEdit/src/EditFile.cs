@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using System.IO;
-using KubeOps.Commons.Interface.Plugin.V1;
+using Mivavia.Taskrunner.Plugin.V1;
 using System.Collections.Generic;
 
 namespace PluginEdit
@@ -17,7 +17,7 @@ namespace PluginEdit
         /// Reads the parameters, checks that the file exists and picks the edit routine by
         /// fileType.
         /// </summary>
-        public void Run(ISandbox sandbox, KubeOps.Commons.Interface.Fio.ITree parameter)
+        public void Run(ISandbox sandbox, Mivavia.Fio.ITree parameter)
         {
             string operation = "";
             string fileType = "";

@@ -1,13 +1,12 @@
 using System.Collections.Generic;
-using KubeOps.Commons.Interface.Plugin;
-using KubeOps.Commons.Interface.Plugin.V1;
+using Mivavia.Taskrunner.Plugin.V1;
 
 namespace PluginEdit
 {
     /// <summary>
     /// Entry point the host uses to list the supported API versions and create the plugin.
     /// </summary>
-    internal class Info : KubeOps.Commons.Interface.Plugin.IPluginInfo, KubeOps.Commons.Interface.Plugin.V1.IPluginInfo
+    internal class Info : Mivavia.Taskrunner.Plugin.V1.IPluginInfo
     {
         /// <summary>
         /// Only version 1 is known; any other number throws.

@@ -1,9 +1,8 @@
-using KubeOps.Commons.Interface.Plugin.V1;
+using Mivavia.Taskrunner.Plugin.V1;
 using Newtonsoft.Json.Schema;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using KubeOps.Commons.Interface.Constants;
 using System;
 namespace PluginEdit
 {
@@ -26,7 +25,7 @@ namespace PluginEdit
         /// <summary>
         /// Every schema message is logged as an error before the single exception is thrown.
         /// </summary>
-        public void Lint(ISandbox sandbox, KubeOps.Commons.Interface.Fio.ITree parameter)
+        public void Lint(ISandbox sandbox, Mivavia.Fio.ITree parameter)
         {
 
             //Check json stract for correctness
@@ -131,7 +130,7 @@ namespace PluginEdit
         /// <summary>
         /// Lint does not run here; Run only repeats its own key and file checks.
         /// </summary>
-        public void Run(ISandbox sandbox, KubeOps.Commons.Interface.Fio.ITree parameter)
+        public void Run(ISandbox sandbox, Mivavia.Fio.ITree parameter)
         {
             var op = new EditFile();
             op.Run(sandbox, parameter);

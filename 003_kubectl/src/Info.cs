@@ -1,4 +1,4 @@
-using KubeOps.Commons.Interface.Plugin.V1;
+using Mivavia.Taskrunner.Plugin.V1;
 
 namespace kubectl;
 

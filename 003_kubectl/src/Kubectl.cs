@@ -1,6 +1,6 @@
-using KubeOps.Commons.Interface.Fio;
-using KubeOps.Commons.Interface.Logging;
-using KubeOps.Commons.Interface.Plugin.V1;
+using Mivavia.Fio;
+using ILogging = Mivavia.Logging.Manager;
+using Mivavia.Taskrunner.Plugin.V1;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,9 +1,8 @@
 using System.Reflection;
-using KubeOps.Commons.Interface.Fio;
-using KubeOps.Commons.Interface.Plugin.V1;
+using Mivavia.Fio;
+using Mivavia.Taskrunner.Plugin.V1;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Schema;
-using Newtonsoft.Json.Schema.Generation;
 
 
 namespace kubectl;

@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
-using KubeOps.Commons.Interface.Fio;
-using KubeOps.Commons.Interface.Logging;
-using KubeOps.Commons.Interface.Plugin.V1;
+using System.Reflection;
+using Mivavia.Fio;
+using ILogging = Mivavia.Logging.Manager;
+using Mivavia.Taskrunner.Plugin.V1;
 namespace Bash;
 
 class BashLogic {
@@ -114,6 +115,10 @@ public class Info : IPluginInfo
 public class V1 : IPlugin {
     public string GetName() {
         return "bash";
+    }
+
+    public string GetVersion() {
+        return typeof(V1).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
     }
 
     public void Lint(ISandbox sandbox, ITree parameter) {

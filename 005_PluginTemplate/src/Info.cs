@@ -1,6 +1,6 @@
 namespace PluginTemplate;
 
-using KubeOps.Commons.Interface.Plugin.V1;
+using Mivavia.Taskrunner.Plugin.V1;
 
 /// <summary>
 /// Hands out plugin implementations by API version; only version 1 exists.

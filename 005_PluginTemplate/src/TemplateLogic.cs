@@ -2,13 +2,13 @@ namespace PluginTemplate;
 
 using System;
 using System.IO;
+using File = System.IO.File;
 using System.Dynamic;
 using Newtonsoft.Json;
 using Scriban;
 using Scriban.Runtime;
-using KubeOps.Commons.Interface.Fio;
-using KubeOps.Commons.Fio;
-using KubeOps.Commons.Interface.Plugin.V1;
+using Mivavia.Fio;
+using Mivavia.Taskrunner.Plugin.V1;
 using System.Text;
 using System.Linq;
 using System.Collections.Generic;

@@ -3,9 +3,8 @@ namespace PluginTemplate;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Schema;
-using KubeOps.Commons.Interface.Plugin.V1;
-using KubeOps.Commons.Interface.Fio;
-using KubeOps.Commons.Interface.Yaml;
+using Mivavia.Taskrunner.Plugin.V1;
+using Mivavia.Fio;
 
 public class V1 : IPlugin
 {

@@ -5,7 +5,6 @@ using System.Linq;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Schema;
-using Newtonsoft.Json.Schema.Generation;
 
 namespace Helm
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using KubeOps.Commons.Interface.Plugin.V1;
+using Mivavia.Taskrunner.Plugin.V1;
 
 namespace Helm
 {

@@ -1,6 +1,6 @@
 using System;
-using KubeOps.Commons.Interface.Fio;
-using KubeOps.Commons.Interface.Plugin.V1;
+using Mivavia.Fio;
+using Mivavia.Taskrunner.Plugin.V1;
 
 
 namespace Helm

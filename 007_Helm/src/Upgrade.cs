@@ -1,6 +1,6 @@
 using System;
-using KubeOps.Commons.Interface.Fio;
-using KubeOps.Commons.Interface.Plugin.V1;
+using Mivavia.Fio;
+using Mivavia.Taskrunner.Plugin.V1;
 
 namespace Helm
 {
@@ -146,7 +146,7 @@ namespace Helm
                 commandString = $"helm upgrade {deploymentName} {chartName} {flag}";
             }
             sandbox.GetLoggingManager().Debug1("plugin-helm", "commandString: " + commandString);
-            IFio commandParameter = sandbox.NewFio();
+            IFile commandParameter = sandbox.NewFio();
             commandParameter.Tree.SetElement("command", commandString);
             //call cmd plugin
             try

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Newtonsoft.Json.Schema;
-using KubeOps.Commons.Interface.Fio;
-using KubeOps.Commons.Interface.Plugin.V1;
+using Mivavia.Fio;
+using Mivavia.Taskrunner.Plugin.V1;
 
 namespace Helm
 {

@@ -1,15 +1,16 @@
 using System;
 using System.IO;
+using File = System.IO.File;
 using System.Text;
 using System.Xml;
-using KubeOps.Commons.Interface.Logging;
-using KubeOps.Commons.Interface.Plugin.V1;
+using ILogging = Mivavia.Logging.Manager;
+using Mivavia.Taskrunner.Plugin.V1;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
-using KubeOps.Commons.Interface.Fio;
-using KubeOps.Commons.Logging;
+using Mivavia.Fio;
+using Mivavia.Logging;
 
 namespace PluginMerge
 {

@@ -17,14 +17,14 @@ namespace Mivavia.Fio
 
         IList<string> GetAllKeys();
 
-        object GetElement(string[] keys);
-        object GetElement(string keys);
+        dynamic GetElement(string[] keys);
+        dynamic GetElement(string keys);
         void SetElement(string keys, object value);
         void SetElement(string[] keys, object value);
         void SetElement(string keys, string key, object value);
 
-        IList<object> GetList(string[] keys);
-        IList<object> GetList(string keys);
+        IList<dynamic> GetList(string[] keys);
+        IList<dynamic> GetList(string keys);
         void SetList(string keys, IList<object> value);
         void SetList(string[] keys, IList<object> value);
         void SetList(string keys, string key, IList<object> value);

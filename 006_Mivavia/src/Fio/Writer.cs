@@ -57,7 +57,8 @@ namespace Mivavia.Fio
                     // Only the message is kept. The exception type and stack trace are lost.
                     throw new Exception(e.Message);
                 }
-                var serializer = new Serializer();
+                // Strings that would read back as a number, boolean or null are written quoted.
+                var serializer = new SerializerBuilder().WithQuotingNecessaryStrings().Build();
                 string yaml = serializer.Serialize(dynamicObj);
                 return Encoding.UTF8.GetBytes(yaml);
 
@@ -123,7 +124,7 @@ namespace Mivavia.Fio
             var bytes=Serialize(tree,format);
             // Overwrites the target file if it exists. Serialization runs first, so a failure
             // leaves the file as it was.
-            File.WriteAllBytes(target,bytes);
+            System.IO.File.WriteAllBytes(target,bytes);
         }
         
         /// <summary>

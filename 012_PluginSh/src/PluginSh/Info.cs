@@ -1,5 +1,5 @@
 namespace PluginSh;
-using KubeOps.Commons.Interface.Plugin.V1;
+using Mivavia.Taskrunner.Plugin.V1;
 
 #pragma warning disable CA1822, IDE0060
 public class Info : IPluginInfo {

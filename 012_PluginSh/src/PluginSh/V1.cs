@@ -4,8 +4,8 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
-using KubeOps.Commons.Interface.Fio;
-using KubeOps.Commons.Interface.Plugin.V1;
+using Mivavia.Fio;
+using Mivavia.Taskrunner.Plugin.V1;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Schema;
 

@@ -1,4 +1,5 @@
 using System.IO;
+using File = Mivavia.Fio.File;
 using Mivavia.Fio;
 using Mivavia.Taskrunner.Plugin.V1;
 using Microsoft.CSharp.RuntimeBinder;

@@ -7,7 +7,7 @@ namespace Mivavia.Taskrunner.Plugin.V1
         /// <summary>
         /// Takes an int version, while IPlugin reports its version as a string.
         /// </summary>
-        object GetInstance(int version);
+        dynamic GetInstance(int version);
         IList<int> GetVersionInfo(IList<int> versionList);
     }
 }

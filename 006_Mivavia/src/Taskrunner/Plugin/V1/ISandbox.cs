@@ -11,7 +11,7 @@ namespace Mivavia.Taskrunner.Plugin.V1
         void RunPlugin(string name, Fio.ITree parameter);
 
         void SetVariable(string name, Object parameter);
-        Object GetVariable(string name);
+        dynamic GetVariable(string name);
         Fio.IFile NewFio();
         Fio.IFile NewFio(Fio.ITree tree);
         Logging.Manager GetLoggingManager();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using File = System.IO.File;
 using System.Linq;
 using Mivavia.Fio;
 using Mivavia.Taskrunner;
@@ -134,7 +135,7 @@ namespace Mivavia.Project.BatchEngine
                 // In v1 "import.files" is read as a list of strings; if the lookup or cast fails
                 // the key list falls back to empty rather than failing the run.
                 case "mivavia/kubeops/batchengine/batch/v1":
-                    filetree=bs.Tree.GetSubTree("import");
+                    if (bs.Tree.GetElement("import") != null) filetree=bs.Tree.GetSubTree("import");
                     if (filetree.GetAllKeys().FirstOrDefault(s => s.Contains("files")) != null)
                     {
                         try
@@ -151,7 +152,7 @@ namespace Mivavia.Project.BatchEngine
                     break;
                 case "mivavia/kubeops/batchengine/batch/v2": 
                     // In v2 "import.files" is a map and its keys are taken as the file names.
-                    filetree= bs.Tree.GetSubTree("import.files");
+                    if (bs.Tree.GetElement("import.files") != null) filetree= bs.Tree.GetSubTree("import.files");
                     keys = filetree.GetAllKeys();
                     break;
                 default:
@@ -178,10 +179,10 @@ namespace Mivavia.Project.BatchEngine
             var config = (Fio.Tree)this.taskrunner.GetVariable("config");
             config.SetElement("mergeduserfile", mergedFioFileName);
             config.SetSubTree("mergedFioFiles", mergedFile.Tree);
-            // info is set only when the input was a .batch package; for a plain YAML file it stays
-            // null and reading info.Path throws here.
-            config.SetElement("runDir", info.Path);
-            config.SetElement("absworkingpath", info.Path);
+            // The batch file's folder: the unpacked package folder for a .batch, else the folder
+            // of the plain YAML file.
+            config.SetElement("runDir", workingPath);
+            config.SetElement("absworkingpath", workingPath);
             this.taskrunner.SetVariable("config", config);
         
             var data = new Data.RunData(ApiVersion, bs,this.taskrunner);

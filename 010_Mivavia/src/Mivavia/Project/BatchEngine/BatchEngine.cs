@@ -15,7 +15,7 @@ namespace Mivavia.Project.BatchEngine
 
         /// <summary>
         /// The config file must load before the log level is set; an unknown or missing level falls
-        /// back to IMPORTANT, the same as "info".
+        /// back to Info, the same as "info".
         /// </summary>
         public BatchEngine()
         {
@@ -23,19 +23,19 @@ namespace Mivavia.Project.BatchEngine
             switch (this.config.loglevel)
             {
                 case "info" :
-                    Log.SetLogLevel("default",Logging.LoggingLevel.IMPORTANT);
+                    Log.SetLogLevel("default",Logging.LoggingLevel.Info);
                     break;
                 case "debug1":
-                    Log.SetLogLevel("default", Logging.LoggingLevel.DEBUG1);
+                    Log.SetLogLevel("default", Logging.LoggingLevel.Debug1);
                     break;
                 case "debug2":
-                    Log.SetLogLevel("default", Logging.LoggingLevel.DEBUG2);
+                    Log.SetLogLevel("default", Logging.LoggingLevel.Debug2);
                     break;
                 case "debug3":
-                    Log.SetLogLevel("default", Logging.LoggingLevel.DEBUG3);
+                    Log.SetLogLevel("default", Logging.LoggingLevel.Debug3);
                     break;
                 default:
-                    Log.SetLogLevel("default",Logging.LoggingLevel.IMPORTANT);
+                    Log.SetLogLevel("default",Logging.LoggingLevel.Info);
                     break;
             }
         }

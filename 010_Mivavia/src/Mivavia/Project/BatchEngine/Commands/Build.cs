@@ -2,6 +2,7 @@ using System;
 using System.CommandLine;
 using System.CommandLine.Invocation;
 using System.IO;
+using File = System.IO.File;
 using Mivavia.Fio;
 using Mivavia.Workspace;
 

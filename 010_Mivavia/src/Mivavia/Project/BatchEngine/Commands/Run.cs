@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.CommandLine;
 using System.CommandLine.Invocation;
 using System.IO;
+using File = System.IO.File;
 using Mivavia.Fio;
 using Mivavia.Workspace;
 

@@ -8,7 +8,8 @@ using Mivavia.Logging;
 using Mivavia.Project.BatchEngine.Data;
 using Mivavia.Project.BatchEngine.Formats;
 using Mivavia.Taskrunner;
-using Mivavia.Toolchain;
+using Manager = Mivavia.Logging.Manager;
+using Validator = Mivavia.Project.BatchEngine.Formats.Validator;
 
 namespace Mivavia.Project.BatchEngine.Observer
 {
@@ -108,9 +109,8 @@ namespace Mivavia.Project.BatchEngine.Observer
             if (value.FIOFile.Tree.GetAllKeys().FirstOrDefault(s => s.Contains("includes")) != null)
             {
                 var includes = value.FIOFile.Tree.GetSubTree("includes");
-                // The key tested here is "includes.files", not "files" as in the build handler.
                 // Missing files are only logged, and linting goes on.
-                if (includes.GetAllKeys().FirstOrDefault(s => s.Contains("includes.files")) != null)
+                if (includes.GetAllKeys().FirstOrDefault(s => s.Contains("files")) != null)
                 {
                     var files = includes.GetSubTreeList("files");
                     foreach (var file in files)
@@ -182,7 +182,7 @@ namespace Mivavia.Project.BatchEngine.Observer
                         // after it is copied.
                         tree.SetElement(name, sourcefile.Split("/").Last());
                         asc.CopyFile(sourcefile);
-                        _mounts.Add(tree);
+                        _mounts.Add(tree.Map);
                     }
                     TopTree.SetList("files", _mounts);
                 }

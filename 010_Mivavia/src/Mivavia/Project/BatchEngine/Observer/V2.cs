@@ -8,7 +8,8 @@ using Mivavia.Logging;
 using Mivavia.Project.BatchEngine.Data;
 using Mivavia.Project.BatchEngine.Formats;
 using Mivavia.Taskrunner;
-using Mivavia.Toolchain;
+using Manager = Mivavia.Logging.Manager;
+using Validator = Mivavia.Project.BatchEngine.Formats.Validator;
 
 namespace Mivavia.Project.BatchEngine.Observer
 {
@@ -145,9 +146,8 @@ namespace Mivavia.Project.BatchEngine.Observer
             {
                 transportContainers = value.FIOFile.Tree.GetSubTree("includes");
                 outputtmp.Tree.SetSubTree("includes", transportContainers);
-            } else { 
-                // Entered only when there is no "includes" key, and this expects an "import"
-                // section to be present.
+            } else if (value.FIOFile.Tree.GetElement("import") != null) {
+                // Entered only when there is no "includes" key but an "import" section.
                 toplevel = value.FIOFile.Tree.GetSubTree("import");
                 ITree TopTree = new Tree();
                 if (toplevel.GetAllKeys().FirstOrDefault(s => s.Contains("files")) != null)
