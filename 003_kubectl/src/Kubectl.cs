@@ -167,11 +167,11 @@ public class Kubectl
 
         process.StartInfo.UseShellExecute = false;
         process.StartInfo.RedirectStandardOutput = true;
-        // Lines are joined with no separator, so line breaks of the console output are lost; a
-        // null Data at end of stream appends nothing.
+        // Each line keeps its line break, so the output is saved as printed; the null Data at
+        // end of stream appends nothing.
         process.OutputDataReceived += new DataReceivedEventHandler((s, e) =>
         {
-            output += e.Data;
+            if (e.Data != null) output += e.Data + "\n";
             Console.WriteLine(e.Data);
             return;
         });

@@ -15,6 +15,12 @@ namespace Newtonsoft.Json.Schema
     {
         internal global::Json.Schema.JsonSchema Schema { get; private set; }
 
+        // Keywords the dialect does not know (several schemas write 'oneof') are ignored.
+        private static readonly BuildOptions Options = new BuildOptions
+        {
+            Dialect = Dialect.Draft202012.With(new IKeywordHandler[0], allowUnknownKeywords: true)
+        };
+
         /// <summary>
         /// Reads the lenient schema text the files write (single quotes, trailing commas) and
         /// builds the schema from its strict JSON form.
@@ -22,7 +28,7 @@ namespace Newtonsoft.Json.Schema
         public static JSchema Parse(string json)
         {
             var strict = JToken.Parse(json).ToString(Formatting.None);
-            return new JSchema { Schema = global::Json.Schema.JsonSchema.FromText(strict) };
+            return new JSchema { Schema = global::Json.Schema.JsonSchema.FromText(strict, Options) };
         }
     }
 
@@ -47,7 +53,7 @@ namespace Newtonsoft.Json.Schema
                 if (detail.Errors == null) continue;
                 foreach (var error in detail.Errors)
                 {
-                    errorMessages.Add($"{error.Value} Path '{detail.InstanceLocation}', keyword '{error.Key}'.");
+                    errorMessages.Add($"{error.Value} Path '{detail.InstanceLocation}', schema '{detail.EvaluationPath}'.");
                 }
             }
             return results.IsValid;

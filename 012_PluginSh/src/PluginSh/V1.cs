@@ -127,8 +127,9 @@ public class V1 : IPlugin {
                     return success;
                 }
                 if (command.Contains('"')) {
-                    // Example: echo "hi" becomes sh -c 'echo "hi"'.
-                    command = "sh -c '" + command + "'";
+                    // Example: echo "hi" becomes sh -c "echo \"hi\"", which the Arguments
+                    // string below gives to sh as one argument.
+                    command = "sh -c \"" + command.Replace("\"", "\\\"") + "\"";
                 } else {
                     command = "sh -c \"" + command + "\"";
                 }
