@@ -142,7 +142,7 @@ namespace Mivavia.Fio
         /// <summary>
         /// Tries a top-level object, then an array; returns null only when both fail. On success it
         /// writes into this reader's tree and returns that same instance. Exceptions other than the
-        /// two filtered types propagate.
+        /// three filtered types propagate.
         /// </summary>
         private ITree TryRead(byte[] bytes)
         {
@@ -153,7 +153,7 @@ namespace Mivavia.Fio
 
                 tree.Map = obj;
             }
-            catch (Exception ex) when (ex is InvalidCastException || ex is JsonReaderException)
+            catch (Exception ex) when (ex is InvalidCastException || ex is JsonReaderException || ex is JsonSerializationException)
             {
                 // invalid cast exception should not happen at all!
                 // Since manifest can have an array at the top we also try to encode the JArray too...

@@ -329,7 +329,7 @@ namespace Mivavia.Fio
             {
                 // Enumerates the children of the token, so an object yields its properties rather
                 // than failing. Only a missing path or a scalar ends in the exception below.
-                return Map.SelectToken(keys).ToList<dynamic>();
+                return ((JContainer)Map.SelectToken(keys)).ToList<dynamic>();
             }
             
             catch (Exception e)
