@@ -12,6 +12,7 @@ namespace Tests
         public string Home { get; } = Directory.CreateTempSubdirectory("home").FullName;
         public string Workspace => Path.Combine(Home, "workspace");
         public string Dir { get; } = Directory.CreateTempSubdirectory("batch").FullName;
+        public string Shell { get; }
 
         public Cli(string shell = "/bin/bash")
         {
@@ -21,8 +22,6 @@ namespace Tests
                 $"  workspacepath: {Workspace}\n  logging: info\n");
             Shell = shell;
         }
-
-        public string Shell { get; }
 
         public string Write(string name, string text)
         {

@@ -1,5 +1,4 @@
 using Mivavia.Fio;
-using ILogging = Mivavia.Logging.Manager;
 using Mivavia.Taskrunner.Plugin.V1;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Mivavia.Fio;
-using ILogging = Mivavia.Logging.Manager;
 using Mivavia.Taskrunner.Plugin.V1;
 namespace Bash;
 

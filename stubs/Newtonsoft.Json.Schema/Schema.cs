@@ -3,7 +3,6 @@
 using System.Collections.Generic;
 using System.Text.Json;
 using Json.Schema;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Newtonsoft.Json.Schema

@@ -15,7 +15,7 @@ namespace Mivavia.Archive
         /// </summary>
         public static void Compress(string target, Dictionary<string, string> files)
         {
-            using var fileStream = System.IO.File.Create(target);
+            using var fileStream = File.Create(target);
             using var gzip = new GZipStream(fileStream, CompressionLevel.Optimal);
             using var writer = new TarWriter(gzip);
             foreach (var file in files)

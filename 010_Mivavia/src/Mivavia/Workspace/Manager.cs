@@ -23,7 +23,7 @@ namespace Mivavia.Workspace
         public Info CreateAndExtractTgz(string name, FileStream fs)
         {
             string folder = $"{name}-{DateTime.Now:yyyyMMdd-HHmmss}-{Guid.NewGuid().ToString("N").Substring(0, 8)}";
-            string path = System.IO.Path.Combine(System.IO.Path.GetFullPath(workspacePath), folder);
+            string path = Path.Combine(Path.GetFullPath(workspacePath), folder);
             Directory.CreateDirectory(path);
             Tgz.Extract(fs, path);
             return new Info { Path = path };
