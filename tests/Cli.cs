@@ -44,7 +44,7 @@ namespace Tests
             info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "batchengine.dll"));
             foreach (var arg in args) info.ArgumentList.Add(arg);
             info.Environment["HOME"] = Home;
-            info.Environment["SHELL"] = Shell;
+            if (Shell == null) info.Environment.Remove("SHELL"); else info.Environment["SHELL"] = Shell;
             info.Environment["PATH"] = Path.Combine(Root, "stubs") + ":" + info.Environment["PATH"];
             using var process = Process.Start(info);
             var error = process.StandardError.ReadToEndAsync();

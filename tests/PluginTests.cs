@@ -36,6 +36,7 @@ namespace Tests
             var cli = new Cli("/bin/sh");
             Run(cli, "  - cmd: {command: 'echo $0 > shell.txt'}\n");
             Assert.Equal("sh", cli.Read("shell.txt").Trim());
+            Assert.Contains("SHELL is not set", Run(new Cli(null), "  - cmd: {command: 'echo hi'}\n"));
         }
 
         [Fact]
@@ -96,12 +97,14 @@ namespace Tests
             var cli = new Cli();
             var output = Run(cli, string.Concat(
                 "  - helm: {command: install, tgz: c.tgz, namespace: ns, values: [v.yaml], flags: [--wait]}\n",
+                "  - helm: {command: upgrade, tgz: c.tgz, deploymentName: web, values: ['my values.yaml']}\n",
                 "  - helm: {command: install, tgz: c.tgz, deploymentName: web}\n",
                 "  - helm: {command: upgrade, tgz: c.tgz, deploymentName: web}\n",
                 "  - helm: {command: delete, deploymentName: web}\n"));
             Assert.Contains($"helm install --generate-name --namespace ns {cli.Dir}/c.tgz --wait --values {cli.Dir}/v.yaml", output);
             Assert.Contains($"helm install web {cli.Dir}/c.tgz", output);
             Assert.Contains($"helm upgrade web {cli.Dir}/c.tgz", output);
+            Assert.Contains($"--values '{cli.Dir}/my values.yaml'", output);
             Assert.Contains("helm uninstall web", output);
         }
 
@@ -116,6 +119,9 @@ namespace Tests
             Run(cli, "  - merge: {file1: main.xml, file2: idp, backupPath: bk/}\n");
             Assert.Equal("<Entities>\n</Entities>\n<E entityID=\"a\">\n  <x />\n</E>\n<E entityID=\"b\">\n  <old />\n</E>\n", cli.Read("main.xml"));
             Assert.Equal(cli.Read("main.xml"), cli.Read($"bk/backup_main.xml_{DateTime.Today:yyyy-MM-dd}"));
+
+            Run(cli, $"  - merge: {{file1: {Path.Combine(cli.Dir, "main.xml")}, file2: idp/a.xml, backupPath: bk2}}\n");
+            Assert.Equal(cli.Read("main.xml"), cli.Read($"bk2/backup_main.xml_{DateTime.Today:yyyy-MM-dd}"));
         }
 
         [Fact]
@@ -134,6 +140,18 @@ namespace Tests
             cli.Write("batch.yaml", Batch("includes:\n  files: {tmpl: t/v2.tmpl}\nrun:\n  - template: {tmpl: t/v2.tmpl, target: out.txt}\n"));
             cli.Run("run", "-f", "values.yaml");
             Assert.Equal("demo t/v2.tmpl", cli.Read("out.txt"));
+        }
+
+        [Theory]
+        [InlineData("bash: {command: 'exit 3'}")]
+        [InlineData("sh: {command: 'echo \"no\"; exit 4'}")]
+        [InlineData("chmod: {path: missing, state: file, mode: '600'}")]
+        [InlineData("kubectl: {operation: get, resource: nosuchkind}")]
+        [InlineData("kubectl: {operation: create, resource: configmap, resourceName: d, flags: '--dry-run=client', outputFile: no/cm.yaml}")]
+        [InlineData("helm: {command: install}")]
+        public void AFailingStepStopsTheRun(string step)
+        {
+            Assert.DoesNotContain("after", Run(new Cli(), $"  - {step}\n  - print: {{message: after}}\n"));
         }
 
         [Theory]

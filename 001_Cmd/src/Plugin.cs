@@ -60,7 +60,7 @@ namespace Cmd
                         'type': 'string'
                     },
                     'sudo': {
-                        'oneof':[
+                        'oneOf':[
                             {
                                 'type': 'string',
                                 'enum': [
@@ -106,19 +106,19 @@ namespace Cmd
 
             sandbox.GetLoggingManager().Info(ILogging.channelDefault, "run cmd plugin");
             // The plugin name is the last path segment of SHELL, so "/bin/bash" becomes "bash" and
-            // the command goes to the "bash" plugin.
-            var m = Environment.GetEnvironmentVariable("SHELL").Split('/');
+            // the command goes to the "bash" plugin; an unset SHELL is reported as such.
+            var m = (Environment.GetEnvironmentVariable("SHELL") ?? throw new Exception("SHELL is not set, so no shell plugin can be chosen")).Split('/');
             var shell = m[m.Length - 1];
             try
             {
                 sandbox.GetLoggingManager().Info(ILogging.channelDefault, "use plugin " + shell + " if available");
-                // Any failure from the shell plugin is logged, not rethrown, so Run still returns
-                // normally.
+                // Any failure from the shell plugin is logged and rethrown, so the step fails.
                 sandbox.RunPlugin(shell, parameter);
             }
             catch (Exception e)
             {
                 sandbox.GetLoggingManager().Error(ILogging.channelDefault, "plugin cmd : " + e.Message);
+                throw;
             }
         }
     }

@@ -143,9 +143,10 @@ namespace PluginEdit
                 case "delete":
                     try
                     {
-                        // Trailing dots are dropped from the parent path only; the last segment
-                        // below is still taken from the untrimmed key.
-                        var pathToObject = key.TrimEnd('.');
+                        // Trailing dots are dropped from the key, so the parent path and the last
+                        // segment below are both taken from the trimmed key.
+                        key = key.TrimEnd('.');
+                        var pathToObject = key;
                         sandbox.GetLoggingManager().Info("default", $"Start to {operation} the File");
 
                         // A dot at index 0 or no dot means the key is top level, so the parent

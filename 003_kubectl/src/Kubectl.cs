@@ -90,8 +90,7 @@ public class Kubectl
         //Execute the kubectl command, and return the output of the console in the stadard output.
         try
         {
-            // The exit code is not checked, so a failing kubectl still returns whatever it printed
-            // on standard output.
+            // A non-zero exit code throws, so a failing kubectl fails the step.
             output = RunProcess(sandbox, execute, sudo, sudoPassword);
         }
         catch (Exception ex)
@@ -137,7 +136,7 @@ public class Kubectl
 
         List<string> arguments = SplitArguments(execute);
 
-        Process process = new Process();
+        using Process process = new Process();
 
 
         if (sudo)
@@ -186,6 +185,8 @@ public class Kubectl
         // WaitForExit with no timeout blocks until kubectl ends; with redirected output it also
         // waits for the output events to drain.
         process.WaitForExit();
+        if (process.ExitCode != 0)
+            throw new Exception("kubectl " + cmdName + " exited with code " + process.ExitCode);
 
         sandbox.GetLoggingManager().Debug1(_channel, "================== End of kubectl " + cmdName + " ==================", _stacktrace);
         return output;

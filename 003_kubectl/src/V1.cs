@@ -48,7 +48,7 @@ namespace kubectl;
                   'type': 'string'
                 },
                 'sudo': {
-                  'oneof':[
+                  'oneOf':[
                     {
                       'type': 'string',
                       'enum': [
@@ -101,6 +101,7 @@ namespace kubectl;
             catch (Exception ex)
             {
                 sandbox.GetLoggingManager().Error("default", "Error running the kubectl plugin: " + ex.Message);
+                throw;
             }
 
 

@@ -80,6 +80,9 @@ class BashLogic {
             if (!string.IsNullOrEmpty(stdError)) {
                 sandbox.GetLoggingManager().Info("RunCommand", stdError, false);
             }
+            if (process.ExitCode != 0) {
+                throw new Exception("bash command exited with code " + process.ExitCode);
+            }
         }
 
         return;
@@ -123,8 +126,8 @@ public class V1 : IPlugin {
     public void Lint(ISandbox sandbox, ITree parameter) {
     }
     /// <summary>
-    /// Any exception from the run is written to the console and not rethrown, so the host sees the
-    /// call as completed.
+    /// Any exception from the run is written to the console and rethrown, so the host sees the
+    /// step fail.
     /// </summary>
     public void Run(ISandbox sandbox, ITree parameter) {
         this.Lint(sandbox, parameter);
@@ -136,7 +139,7 @@ public class V1 : IPlugin {
         catch (Exception e)
         {
             Console.WriteLine(e);
-            
+            throw;
         }
     }
 }

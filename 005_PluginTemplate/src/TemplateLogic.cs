@@ -87,9 +87,8 @@ public class TemplateLogic
             }
             else
             {
-                // A missing template only logs an error, so an empty template is rendered and the
-                // target is still written.
-                sandbox.GetLoggingManager().Error("default", "template engine : " + tmplateFileString + " not found");
+                // A missing template stops the step before the target is written.
+                throw new FileNotFoundException("template engine : " + tmplateFileString + " not found");
             }
             var templateParser = Template.Parse(templateString);
             sandbox.GetLoggingManager().Debug1("default", "render template");
@@ -151,7 +150,7 @@ public class TemplateLogic
             }
             else
             {
-                sandbox.GetLoggingManager().Error("default", "tempplate engine : " + tmplateFileString + " not found");
+                throw new FileNotFoundException("tempplate engine : " + tmplateFileString + " not found");
             }
         }
         catch (Exception e)

@@ -87,11 +87,11 @@ namespace Helm
             string commandString = string.Empty;
             if (!string.IsNullOrWhiteSpace(crNamespace))
             {
-                commandString = $"helm uninstall {deploymentName} --namespace {crNamespace} {flags} ";
+                commandString = $"helm uninstall {HelmLogic.Quote(deploymentName)} --namespace {HelmLogic.Quote(crNamespace)} {flags} ";
             }
             else
             {
-                commandString = "helm uninstall " + deploymentName + " " + flags;
+                commandString = "helm uninstall " + HelmLogic.Quote(deploymentName) + " " + flags;
             }
             sandbox.GetLoggingManager().Debug1("plugin-helm", "commandString: " + commandString);
 

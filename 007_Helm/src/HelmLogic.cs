@@ -28,8 +28,8 @@ namespace Helm
     
     /// <summary>
     /// Reads the working path from the sandbox "config" variable, then dispatches on the
-    /// parameter's "command" element. Only an unknown command throws. Failures inside install,
-    /// upgrade and delete are logged and the method returns without error.
+    /// parameter's "command" element. An unknown command and a failing cmd plugin call throw.
+    /// Other failures inside install, upgrade and delete are logged and the method returns.
     /// </summary>
     public void Run(Mivavia.Taskrunner.Plugin.V1.ISandbox sandbox, Mivavia.Fio.ITree parameter)
     {
@@ -63,20 +63,30 @@ namespace Helm
               
         default:
               sandbox.GetLoggingManager().Debug1("plugin-helm", "wrong command parameter." , false);
-              // An unknown or missing command is the only case that propagates to the caller.
-              // Every other problem only ends in a logged error.
+              // An unknown or missing command propagates to the caller, as does a failing cmd
+              // plugin call. Every other problem only ends in a logged error.
               throw new ArgumentException("wrong command parameter.");
       }
     }
     
     /// <summary>
     /// Returns true for null. Otherwise the value is rejected if it contains any of the listed
-    /// shell-significant characters or a line break. Spaces are not in the list.
+    /// shell-significant characters or a line break. Spaces are not in the list; Quote keeps a
+    /// value with spaces one helm argument.
     /// </summary>
     private static bool IsSafeArgument(string value)
     {
       // One matching character anywhere in the value is enough to reject the whole call.
       return value == null || value.IndexOfAny(new[] { ';', '&', '|', '`', '$', '<', '>', '\n', '\r', '"', '\'' }) < 0;
+    }
+    
+    /// <summary>
+    /// Wraps the value in single quotes for the shell, so it reaches helm as one argument; an
+    /// embedded quote becomes '\'', e.g. it's becomes 'it'\''s'.
+    /// </summary>
+    internal static string Quote(string value)
+    {
+      return "'" + value?.Replace("'", "'\\''") + "'";
     }
     
     private void install(Mivavia.Taskrunner.Plugin.V1.ISandbox sandbox, Mivavia.Fio.ITree parameter)
@@ -135,6 +145,7 @@ namespace Helm
       }
       
       string values = String.Empty;
+      string quotedValues = String.Empty;
       try
       {
         IList<string> keys = parameter.GetAllKeys();
@@ -150,6 +161,7 @@ namespace Helm
             values += " --values ";
             values += absworkingpath + "/";
             values += item.Value.ToString();
+            quotedValues += " --values " + Quote(absworkingpath + "/" + item.Value.ToString());
           }
         }
       }
@@ -175,7 +187,7 @@ namespace Helm
       }
       
       // The chart path is always relative to the working path read in Run.
-      string tgz = absworkingpath + "/" + yamltraefik;
+      string tgz = Quote(absworkingpath + "/" + yamltraefik);
       
       string commandString = string.Empty;
       // An empty chart name is logged but does not throw. No command is run in that case.
@@ -194,18 +206,18 @@ namespace Helm
             {
               // Install adds --create-namespace so a namespace that does not exist yet is created.
               // Upgrade and delete never pass this flag.
-              commandString = "helm install --generate-name --namespace " + namepspace + " --create-namespace " + tgz + "" + values;
+              commandString = "helm install --generate-name --namespace " + Quote(namepspace) + " --create-namespace " + tgz + quotedValues;
             }
             else
             {
-              commandString = "helm install --generate-name --namespace " + namepspace + " --create-namespace " + tgz;
+              commandString = "helm install --generate-name --namespace " + Quote(namepspace) + " --create-namespace " + tgz;
             }
           }
           else
           {
             if (!String.IsNullOrEmpty(values))
             {
-              commandString = "helm install --generate-name " + tgz + "" + values;
+              commandString = "helm install --generate-name " + tgz + quotedValues;
             }
             else
             {
@@ -221,22 +233,22 @@ namespace Helm
             {
               // Argument order is release name, namespace flags, chart path, then the values
               // flags.
-              commandString = "helm install " + deploymentName  + " --namespace " + namepspace + " --create-namespace " + tgz + "" + values;
+              commandString = "helm install " + Quote(deploymentName)  + " --namespace " + Quote(namepspace) + " --create-namespace " + tgz + quotedValues;
             }
             else
             {
-              commandString = "helm install " + deploymentName  + " --namespace " + namepspace + " --create-namespace " + tgz;
+              commandString = "helm install " + Quote(deploymentName)  + " --namespace " + Quote(namepspace) + " --create-namespace " + tgz;
             }
           }
           else
           {
             if (!String.IsNullOrEmpty(values))
             {
-              commandString = "helm install " + deploymentName  + " " + tgz + "" + values;
+              commandString = "helm install " + Quote(deploymentName)  + " " + tgz + quotedValues;
             }
             else
             {
-              commandString = "helm install " + deploymentName  + " " + tgz;
+              commandString = "helm install " + Quote(deploymentName)  + " " + tgz;
             }
           }
         }
@@ -255,13 +267,14 @@ namespace Helm
           return;
         }
         
-        // Errors from the cmd plugin are logged with their message and are not rethrown. The
-        // caller cannot tell whether helm succeeded.
+        // Errors from the cmd plugin are logged with their message and rethrown, so the caller
+        // sees helm fail.
         try {
           sandbox.RunPlugin("cmd", cmdparameter.Tree);
         }
         catch(Exception e) {
           sandbox.GetLoggingManager().Error("plugin-helm", "call cmd plugin error: " + e.Message , false);
+          throw;
         }
       }
     }
@@ -316,6 +329,7 @@ namespace Helm
       }
       
       string values = String.Empty;
+      string quotedValues = String.Empty;
       try
       {
         IList<string> keys = parameter.GetAllKeys();
@@ -327,6 +341,7 @@ namespace Helm
             values += " --values ";
             values += absworkingpath + "/";
             values += item.Value.ToString();
+            quotedValues += " --values " + Quote(absworkingpath + "/" + item.Value.ToString());
           }
         }
       }
@@ -362,7 +377,7 @@ namespace Helm
       else
       {
       
-        string tgz = absworkingpath + "/" + yamltraefik;
+        string tgz = Quote(absworkingpath + "/" + yamltraefik);
         
         string commandString = string.Empty;
         // A namespace that is empty or only whitespace leaves out the --namespace flag here.
@@ -370,22 +385,22 @@ namespace Helm
         {
           if (!String.IsNullOrEmpty(values))
           {
-            commandString = "helm upgrade " + deploymentName + " --namespace " + namepspace  + " " + tgz + "" + values;
+            commandString = "helm upgrade " + Quote(deploymentName) + " --namespace " + Quote(namepspace)  + " " + tgz + quotedValues;
           }
           else
           {
-            commandString = "helm upgrade " + deploymentName + " --namespace " + namepspace  + " " + tgz;
+            commandString = "helm upgrade " + Quote(deploymentName) + " --namespace " + Quote(namepspace)  + " " + tgz;
           }
         }
         else
         {
           if (!String.IsNullOrEmpty(values))
           {
-            commandString = "helm upgrade " + deploymentName + " " + tgz + "" + values;
+            commandString = "helm upgrade " + Quote(deploymentName) + " " + tgz + quotedValues;
           }
           else
           {
-            commandString = "helm upgrade " + deploymentName + " " + tgz;
+            commandString = "helm upgrade " + Quote(deploymentName) + " " + tgz;
           }
         }
         
@@ -401,6 +416,7 @@ namespace Helm
         }
         catch(Exception e) {
           sandbox.GetLoggingManager().Error("plugin-helm", "call cmd plugin error: " + e.Message , false);
+          throw;
         }
       }
     }
@@ -476,11 +492,11 @@ namespace Helm
         // falls back to its default namespace.
         if (!String.IsNullOrWhiteSpace(namepspace))
         {
-          commandString = "helm uninstall " + deploymentName + " --namespace " + namepspace + " ";
+          commandString = "helm uninstall " + Quote(deploymentName) + " --namespace " + Quote(namepspace) + " ";
         }
         else
         {
-          commandString = "helm uninstall " + deploymentName;
+          commandString = "helm uninstall " + Quote(deploymentName);
         }
         
         sandbox.GetLoggingManager().Debug1("plugin-helm", "commandString: " + commandString, false);
@@ -493,6 +509,7 @@ namespace Helm
         }
         catch(Exception e) {
           sandbox.GetLoggingManager().Error("plugin-helm", "call cmd plugin error: " + e.Message , false);
+          throw;
         }
       }
     }

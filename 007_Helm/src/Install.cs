@@ -39,7 +39,7 @@ namespace Helm
                 return false;
             }
 
-            var chartFile = absWorkingPath + "/" + tgz;
+            var chartFile = HelmLogic.Quote(absWorkingPath + "/" + tgz);
             if (string.IsNullOrEmpty(tgz))
             {
                 sandbox.GetLoggingManager().Error("plugin-helm", "No chart tgz found.");
@@ -113,8 +113,7 @@ namespace Helm
                     foreach (dynamic value in runConfiguration.GetList("values"))
                     {
                         yamlParams += "--values ";
-                        yamlParams += absWorkingPath + "/";
-                        yamlParams += value.Value.ToString() + " ";
+                        yamlParams += HelmLogic.Quote(absWorkingPath + "/" + value.Value.ToString()) + " ";
                     }
                 }
             }
@@ -139,11 +138,11 @@ namespace Helm
                 {
                     if (!string.IsNullOrEmpty(yamlParams))
                     {
-                        commandString = $"helm install --generate-name --namespace {crNamespace} {chartFile} {flags} {yamlParams} ";
+                        commandString = $"helm install --generate-name --namespace {HelmLogic.Quote(crNamespace)} {chartFile} {flags} {yamlParams} ";
                     }
                     else
                     {
-                        commandString = $"helm install --generate-name --namespace {crNamespace} {chartFile} {flags}";
+                        commandString = $"helm install --generate-name --namespace {HelmLogic.Quote(crNamespace)} {chartFile} {flags}";
                     }
                 }
                 else if (!string.IsNullOrEmpty(yamlParams))
@@ -161,21 +160,21 @@ namespace Helm
                 {
                     if (!string.IsNullOrEmpty(yamlParams))
                     {
-                        commandString = $"helm install {deploymentName} --namespace {crNamespace} {chartFile} {flags} {yamlParams}";
+                        commandString = $"helm install {HelmLogic.Quote(deploymentName)} --namespace {HelmLogic.Quote(crNamespace)} {chartFile} {flags} {yamlParams}";
                     }
                     else
                     {
-                        commandString = $"helm install {deploymentName} --namespace {crNamespace} {chartFile} {flags}";
+                        commandString = $"helm install {HelmLogic.Quote(deploymentName)} --namespace {HelmLogic.Quote(crNamespace)} {chartFile} {flags}";
                     }
 
                 }
                 else if (!string.IsNullOrEmpty(yamlParams))
                 {
-                    commandString = $"helm install {deploymentName} {chartFile} {flags} {yamlParams}";
+                    commandString = $"helm install {HelmLogic.Quote(deploymentName)} {chartFile} {flags} {yamlParams}";
                 }
                 else
                 {
-                    commandString = $"helm install {deploymentName} {chartFile} {flags}";
+                    commandString = $"helm install {HelmLogic.Quote(deploymentName)} {chartFile} {flags}";
                 }
 
 

@@ -107,7 +107,7 @@ namespace Helm
                     foreach (var p in runConfiguration.GetList("values"))
                     {
                         yamlValuesParam += "--values ";
-                        yamlValuesParam = yamlValuesParam + absolutePath + "/" + p.Value.ToString() + " ";
+                        yamlValuesParam = yamlValuesParam + HelmLogic.Quote(absolutePath + "/" + p.Value.ToString()) + " ";
                     }
                 }
             }
@@ -123,27 +123,27 @@ namespace Helm
             sandbox.GetLoggingManager().Debug1("plugin-helm",$"yaml-params: {tgz} --- {yamlValuesParam} --- {kubenamespace}");
             
             //create upgrade command
-            string chartName = absolutePath + "/" + tgz;
+            string chartName = HelmLogic.Quote(absolutePath + "/" + tgz);
             string commandString = string.Empty;
             if (!string.IsNullOrWhiteSpace(kubenamespace))
             {
                 if (!string.IsNullOrEmpty(yamlValuesParam))
                 {
                     commandString =
-                        $"helm upgrade {deploymentName} --namespace {kubenamespace} {chartName} {flag} {yamlValuesParam}";
+                        $"helm upgrade {HelmLogic.Quote(deploymentName)} --namespace {HelmLogic.Quote(kubenamespace)} {chartName} {flag} {yamlValuesParam}";
                 }
                 else
                 {
-                    commandString = $"helm upgrade {deploymentName} --namespace {kubenamespace} {chartName} {flag}";
+                    commandString = $"helm upgrade {HelmLogic.Quote(deploymentName)} --namespace {HelmLogic.Quote(kubenamespace)} {chartName} {flag}";
                 }
             }
             else if (!string.IsNullOrEmpty(yamlValuesParam))
             {
-                commandString = $"helm upgrade {deploymentName} {chartName} {flag} {yamlValuesParam}";
+                commandString = $"helm upgrade {HelmLogic.Quote(deploymentName)} {chartName} {flag} {yamlValuesParam}";
             }
             else
             {
-                commandString = $"helm upgrade {deploymentName} {chartName} {flag}";
+                commandString = $"helm upgrade {HelmLogic.Quote(deploymentName)} {chartName} {flag}";
             }
             sandbox.GetLoggingManager().Debug1("plugin-helm", "commandString: " + commandString);
             IFile commandParameter = sandbox.NewFio();

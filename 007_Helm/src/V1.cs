@@ -108,7 +108,7 @@ namespace Helm
                     }
                     else
                     {
-                        sandbox.GetLoggingManager().Error("default","Helm install failed.");
+                        throw new System.Exception("Helm install failed.");
                     }
                     break;
                 case "upgrade":
@@ -119,7 +119,7 @@ namespace Helm
                     }
                     else
                     {
-                        sandbox.GetLoggingManager().Error("default","Helm upgrade failed.");
+                        throw new System.Exception("Helm upgrade failed.");
                     }
                     break;
                 case "delete":
@@ -130,7 +130,7 @@ namespace Helm
                     }
                     else
                     {
-                        sandbox.GetLoggingManager().Error("default","Helm delete failed.");
+                        throw new System.Exception("Helm delete failed.");
                     }
                     break;
                 default:

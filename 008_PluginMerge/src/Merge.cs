@@ -101,7 +101,7 @@ namespace PluginMerge
             strWriter.Close();
 
             //Create Backup file
-            File.Copy(file1, backup + "backup_" + file1 + "_" + DateTime.Today.ToString("yyyy-MM-dd"), true);
+            File.Copy(file1, Path.Combine(backup, "backup_" + Path.GetFileName(file1) + "_" + DateTime.Today.ToString("yyyy-MM-dd")), true);
             logging.Info("merge", "created backup file");
 
         }

@@ -42,7 +42,7 @@ namespace Chmod
             // The cmd plugin reads the command from the "command" element of this new tree.
             file.Tree.SetElement("command",command);
 
-            // Call the plugin cmd and print any error
+            // Call the plugin cmd; any error is printed and rethrown
             try{
                 // check if file exist
                 bool exist = System.IO.File.Exists("/usr/bin/chmod");
@@ -58,9 +58,9 @@ namespace Chmod
                 }
 
             }catch (Exception e){
-                // Failures are only printed, so Run returns normally and the task runner sees no
-                // error.
+                // Failures are printed and rethrown, so the task runner sees the step fail.
                 Console.WriteLine(e);
+                throw;
             }
         }
 

@@ -14,7 +14,7 @@ namespace Newtonsoft.Json.Schema
     {
         internal global::Json.Schema.JsonSchema Schema { get; private set; }
 
-        // Keywords the dialect does not know (several schemas write 'oneof') are ignored.
+        // Keywords the dialect does not know are ignored, as the package ignores them.
         private static readonly BuildOptions Options = new BuildOptions
         {
             Dialect = Dialect.Draft202012.With(new IKeywordHandler[0], allowUnknownKeywords: true)

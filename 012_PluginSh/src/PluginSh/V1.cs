@@ -41,7 +41,7 @@ public class V1 : IPlugin {
                         'type': 'string'
                     },
                     'sudo': {
-                        'oneof':[
+                        'oneOf':[
                            {'type': 'string'},
                            {'type': 'boolean'}
                         ]
@@ -98,8 +98,8 @@ public class V1 : IPlugin {
         }
 
         if (!RunCommand(command, Directory.GetCurrentDirectory(), out string stdout)) {
-            sandbox.GetLoggingManager().Error("plugin-bash", "Bash command can not be executed.", false);
-            return;
+            sandbox.GetLoggingManager().Error("plugin-bash", stdout, false);
+            throw new Exception("Bash command can not be executed.");
         }
         sandbox.GetLoggingManager().Info( "plugin-bash", stdout, false);
     }
