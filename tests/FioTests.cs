@@ -19,7 +19,7 @@ namespace Tests
             var yaml = Read("a:\n  b: 1\n  c: [x, true]\n");
             var json = Read("{\"a\": {\"b\": 1, \"c\": [\"x\", true]}}");
             Assert.True(JToken.DeepEquals(yaml.Map, json.Map));
-            Assert.Equal(new JArray("x", "y"), Read("- x\n- y\n").Map);
+            Assert.True(JToken.DeepEquals(new JArray("x", "y"), Read("- x\n- y\n").Map));
         }
 
         [Fact]
@@ -28,6 +28,8 @@ namespace Tests
             var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "v.yaml");
             System.IO.File.WriteAllText(path, "a: {{ v }}\n");
             Assert.Equal("{{ v }}", (string)new Mivavia.Fio.File().Reader.Read(path).GetElement("a"));
+            System.IO.File.WriteAllText(path, "{\"a\":{\"b\":1}}");
+            Assert.Equal(1, (int)new Mivavia.Fio.File().Reader.Read(path).GetElement("a.b"));
 
             var quoted = Encoding.UTF8.GetBytes("a: \"{{ v }}\"\nb: {{ w }}\n");
             Assert.Equal(quoted, Reader.ProcessTemplateValue(quoted));
@@ -42,9 +44,10 @@ namespace Tests
             tree.SetElement("a.c", "new");
             tree.SetElement("l.[0]", 7);
             tree.SetElement("l.[5]", 9);
+            tree.SetElement("l[1]", 8);
             Assert.Equal("new", (string)tree.GetElement("a.c"));
             Assert.Equal(1, (int)tree.GetElement(new[] { "a", "b" }));
-            Assert.Equal(new JArray(7, 2, 9), tree.GetElement("l"));
+            Assert.True(JToken.DeepEquals(new JArray(7, 8, 9), tree.GetElement("l")));
             Assert.Throws<InvalidOperationException>(() => tree.GetList("a.b"));
         }
 
@@ -52,6 +55,7 @@ namespace Tests
         public void TreeFlattensKeysExpandsSubTreeListsAndMergesTrees()
         {
             Assert.Equal(new[] { "a.b", "a.c" }, Read("{\"a\": {\"b\": 1, \"c\": [1, 2]}}").GetAllKeys());
+            Assert.Equal(new[] { "a", "b" }, Read("[{\"a\": 1}, {\"b\": 2}]").GetAllKeys());
 
             var items = Read("{\"items\": [{\"x\": {\"n\": 1}}, {\"x\": {\"n\": 2}}]}").GetSubTreeList("items.x");
             Assert.Equal(new[] { 1, 2 }, items.OrderBy(i => i.Key).Select(i => (int)i.Value.GetElement("n")));

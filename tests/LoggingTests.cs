@@ -36,10 +36,10 @@ namespace Tests
         }
 
         [Fact]
-        public void ObserversAreNeededAndAddedOncePerName()
+        public void ObserversAreAddedOncePerNameAndAChannelWithoutThemStaysSilent()
         {
             Log.AddChannel("silent");
-            Assert.ThrowsAny<Exception>(() => Log.Error("silent", "nobody listens"));
+            Assert.Null(Record.Exception(() => Log.Error("silent", "nobody listens")));
 
             var first = new Recorder("same");
             var second = new Recorder("same");

@@ -203,7 +203,8 @@ namespace Mivavia.Fio
 
         /// <summary>
         /// If a quoted marker appears anywhere, the whole input is returned unchanged. Otherwise
-        /// every {{ and }} is wrapped, so tag: {{ v }} becomes tag: "{{ v }}".
+        /// every {{ ... }} placeholder is wrapped, so tag: {{ v }} becomes tag: "{{ v }}"; braces
+        /// of nested objects, as in {"a":{"b":1}}, stay as they are.
         /// </summary>
         public static byte[] ProcessTemplateValue(byte[] byteInput)
         {
@@ -216,7 +217,7 @@ namespace Mivavia.Fio
             }
             else
             {
-                var result = testString.Replace("{{", @"""{{").Replace("}}", @"}}""");
+                var result = System.Text.RegularExpressions.Regex.Replace(testString, "{{.*?}}", "\"$0\"");
                 return Encoding.UTF8.GetBytes(result);
             }
         }

@@ -104,11 +104,11 @@ namespace Mivavia.Fio
             try
             {
                 // The token at the path must convert to a dictionary. A list or a scalar makes the
-                // conversion throw. A missing path makes SelectToken return null, which gives a
-                // NullReferenceException here, not the handled exception.
+                // conversion throw, which is logged and rethrown below. A missing path makes
+                // SelectToken return null, which gives a NullReferenceException here.
                 return new Tree(Map.SelectToken(keys).ToObject<IDictionary<string, object>>());
             }
-            catch (InvalidOperationException e)
+            catch (Exception e) when (e is InvalidOperationException || e is Newtonsoft.Json.JsonSerializationException || e is ArgumentException)
             {
                 log?.Error("fio", $"Cannot find dictionary type in file and key: {keys}", false);
                 // Rethrows with only the message kept, so the original stack trace is lost.
@@ -206,6 +206,7 @@ namespace Mivavia.Fio
         /// <exception cref="">Throws NullPointerException if isn't possible to set the value</exception>
         public void SetElement(string keys, string key, dynamic value)
         {
+            SplitListIndex(ref keys, ref key);
             // Object parents are tried first. If the parent is a list, the cast throws and the
             // catch treats the key as an index.
             try
@@ -244,6 +245,20 @@ namespace Mivavia.Fio
 
 
         /// <summary>
+        /// A last segment such as "l[1]" names item 1 of the list l, so the list joins the parent
+        /// path and the key becomes "[1]".
+        /// </summary>
+        private static void SplitListIndex(ref string keys, ref string key)
+        {
+            int bracket = key.IndexOf('[');
+            if (bracket > 0)
+            {
+                keys = (keys == "" ? "" : keys + ".") + key[..bracket];
+                key = key[bracket..];
+            }
+        }
+
+        /// <summary>
         /// Set a subtree at a certain key path
         /// </summary>
         /// <param name="keys">string representing the path to the desired subtree</param>
@@ -271,19 +286,20 @@ namespace Mivavia.Fio
         /// <param name="key">the last element of the keys path (used to replace the subtree)</param>
         public void SetSubTree(string keys, string key, ITree value)
         {
+            SplitListIndex(ref keys, ref key);
             try
             {
                 // if yaml has elem.
                 if (((JObject)Map.SelectToken(keys)).ContainsKey(key))
                 {
                     // The existing key is replaced with value.Map itself. The other branches add a
-                    // copy made by FromObject.
+                    // copy made by DeepClone, which takes a list as well as an object.
                     Map.SelectToken(keys).SelectToken(key).Replace(value.Map);
                 }
 
                 else //if not add value (always adds at the bottom no mater where you want to add)
                 {
-                    ((JObject)Map.SelectToken(keys)).Add(key, JObject.FromObject(value.Map));
+                    ((JObject)Map.SelectToken(keys)).Add(key, value.Map.DeepClone());
                 }
             }
             catch (Exception e) //array issue
@@ -295,7 +311,7 @@ namespace Mivavia.Fio
                 }
                 else
                 {
-                    ((JArray)Map.SelectToken(keys)).Add(JObject.FromObject(value.Map));
+                    ((JArray)Map.SelectToken(keys)).Add(value.Map.DeepClone());
                     
                 }
             }
@@ -367,6 +383,7 @@ namespace Mivavia.Fio
         /// <param name="value">IList<dynamic> object</param>
         public void SetList(string keys, string key, IList<dynamic> value)
         {
+            SplitListIndex(ref keys, ref key);
             try
             {
                 // if yaml has elem.
@@ -413,8 +430,8 @@ namespace Mivavia.Fio
             IList<string> lines = new List<string>();
             var nodes = new Dictionary<string, string>();
 
-            // FromObject needs an object root, so a tree whose Map is a JArray fails here.
-            var myObj = JObject.FromObject(Map);
+            // The root is read as it is, so a tree whose Map is a JArray gives the keys of its items.
+            var myObj = Map;
 
             // ParseJson fills nodes with flattened paths, each ending in ".". Values found under
             // the same path are joined with "|".

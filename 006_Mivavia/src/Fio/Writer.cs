@@ -76,7 +76,7 @@ namespace Mivavia.Fio
             {
                 // Format names are matched without regard to case, and only "yaml" and "json" are
                 // accepted.
-                log.Error("fio", $"[FormatError] Format is not supported: {tree.Map}" +
+                log.Error("fio", $"[FormatError] Format is not supported: {format}" +
                                        $"\nValid file formats are [yaml,json]",false);
                 throw new Exception();
 

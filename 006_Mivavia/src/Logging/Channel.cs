@@ -36,11 +36,10 @@ namespace Mivavia.Logging
         /// <param name="message"></param>
         public void Log(LoggingLevel level, Fio.ITree message)
         {
-            // This check runs before the level filter, so a channel without observers throws even
-            // for messages it would otherwise drop.
+            // A channel without observers has no one to tell, so the message is dropped.
             if (observer.Count == 0)
             {
-                throw new Exception("there is no observer active in channel " + name);
+                return;
             }
             // Check the log level
             if (level > this.level)

@@ -127,8 +127,9 @@ namespace Mivavia.Logging
         /// <param name="stacktrace">Set to true if you want to log the current stack trace.</param>
         public void Debug3(string channel, ITree message, bool stacktrace = false)
         {
-            // Channel.Log throws if the channel has no observers; the default channel starts with
-            // none, so logging to it or to an unknown name fails until one is added.
+            // Channel.Log drops the message if the channel has no observers; the default channel
+            // starts with none, so logging to it or to an unknown name shows nothing until one is
+            // added.
             GetChannel(channel).Log(LoggingLevel.Debug3, message);
             // If stacktrace is set to tru, we log a extra message containing the current  stack trace.
             if (stacktrace)
@@ -137,7 +138,6 @@ namespace Mivavia.Logging
                 // Environment.StackTrace includes the frames of this logging method. It is sent as
                 // a separate message at the same level and passes the same filter.
                 newMessage.SetElement("message", System.Environment.StackTrace);
-                // Not reached if the first Log call threw.
                 GetChannel(channel).Log(LoggingLevel.Debug3, newMessage);
             }
         }
@@ -169,7 +169,7 @@ namespace Mivavia.Logging
         /// <param name="stacktrace">Set to true if you want to log the current stack trace.</param>
         public void Debug2(string channel, ITree message, bool stacktrace = false)
         {
-            // Same rules as Debug3: fallback to the default channel, an exception when it has no
+            // Same rules as Debug3: fallback to the default channel, nothing shown when it has no
             // observers, the stack trace as a second message.
             GetChannel(channel).Log(LoggingLevel.Debug2, message);
             // If stacktrace is set to tru, we log a extra message containing the current  stack trace.

@@ -95,6 +95,7 @@ namespace Mivavia.Project.BatchEngine
             }
             Log.Info("default", $"Lint process finishing.");
             System.IO.Directory.SetCurrentDirectory(currentDirectory);
+            fs.Close();
         }
 
         public bool Lint(Fio.ITree runTree)

@@ -7,7 +7,7 @@ namespace Mivavia.Project.BatchEngine
     {
         /// <summary>
         /// The default channel gets its user-output observer before anything logs, because a
-        /// channel without an observer throws.
+        /// channel without an observer shows nothing.
         /// </summary>
         public static int Main(string[] args)
         {

@@ -47,7 +47,7 @@ namespace Mivavia.Project.BatchEngine.Commands
                 try
                 {
                     batchEngine.Log.Info("default", String.Join(" ", new string[] { "Start BatchEngine Run." }));
-                    var batchfile = File.OpenRead(batch);
+                    using var batchfile = File.OpenRead(batch);
                     batchEngine.Log.Debug1("default", String.Join(" ", new string[] { "Read batchfile ", batchfile.Name }));
                     var builder = new Action(batchEngine.config.PluginPath, new Manager(batchEngine.config.WorkspacePath), new Tree());
 
@@ -71,6 +71,7 @@ namespace Mivavia.Project.BatchEngine.Commands
                     // The current directory is passed as the run's working location, so relative
                     // paths resolve against where the tool was started.
                     builder.Run(batchfile,list, Directory.GetCurrentDirectory());
+                    foreach (var stream in list) stream.Dispose();
                 }
                 catch (Exception error)
                 {

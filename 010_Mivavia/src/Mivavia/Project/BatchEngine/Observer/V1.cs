@@ -65,8 +65,8 @@ namespace Mivavia.Project.BatchEngine.Observer
                             if (!System.IO.File.Exists(fpas))
                             {
                                 Log.Error("default", "File: " + fname + " is missing.");
-                                // A missing file stops the build with no archive written and
-                                // without calling Finish().
+                                // A missing file stops the build with no archive written.
+                                value.Finish();
                                 return;
                             }
 

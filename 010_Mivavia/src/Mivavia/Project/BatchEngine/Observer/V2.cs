@@ -58,6 +58,7 @@ namespace Mivavia.Project.BatchEngine.Observer
                         if (!System.IO.File.Exists(fpas))
                         {
                             Log.Error("default", "File: " + fname + " is missing.");
+                            value.Finish();
                             return;
                         }
 
