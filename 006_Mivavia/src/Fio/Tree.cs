@@ -108,7 +108,7 @@ namespace Mivavia.Fio
                 // SelectToken return null, which gives a NullReferenceException here.
                 return new Tree(Map.SelectToken(keys).ToObject<IDictionary<string, object>>());
             }
-            catch (Exception e) when (e is InvalidOperationException || e is Newtonsoft.Json.JsonSerializationException || e is ArgumentException)
+            catch (Exception e) when (e is InvalidOperationException || e is Newtonsoft.Json.JsonSerializationException)
             {
                 log?.Error("fio", $"Cannot find dictionary type in file and key: {keys}", false);
                 // Rethrows with only the message kept, so the original stack trace is lost.
