@@ -23,16 +23,16 @@ namespace Chmod
 
             // A state containing "file" gives a plain chmod; any other state, including an empty
             // one, adds -R.
-            bool isDir = state.Contains("file");
+            bool isFile = state.Contains("file");
             // Build chmod command
-            string cmd = isDir ? "chmod " + Quote(mode) + " " + Quote(path) : "chmod -R " + Quote(mode) + " " + Quote(path);
+            string cmd = isFile ? "chmod " + Quote(mode) + " " + Quote(path) : "chmod -R " + Quote(mode) + " " + Quote(path);
             // Log command
             
             sandbox.GetLoggingManager().AddChannel("plugin-chmod", Mivavia.Logging.LoggingLevel.Debug2);
-            Mivavia.Logging.Manager l = sandbox.GetLoggingManager();
+            Mivavia.Logging.Manager logger = sandbox.GetLoggingManager();
             sandbox.GetLoggingManager().AddChannelObserver("plugin-chmod", new Mivavia.Logging.DefaultObserverStdout());
             
-            l.Debug3("debug3", "chmod string : " + cmd, false);
+            logger.Debug3("debug3", "chmod string : " + cmd, false);
 
             // Build new parameter tree for the cmd plugin.
             IFile file = sandbox.NewFio();

@@ -1,5 +1,5 @@
 using Mivavia.Fio;
-using ILogging = Mivavia.Logging.Manager;
+using LoggingManager = Mivavia.Logging.Manager;
 using Mivavia.Taskrunner.Plugin.V1;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Schema;
@@ -53,7 +53,7 @@ namespace Cmd
         public void Lint(ISandbox sandbox, ITree parameter)
         {
             // The schema is parsed again on every Lint call.
-            JSchema openapi = JSchema.Parse(@"{
+            JSchema schema = JSchema.Parse(@"{
                 'type': 'object',
                 'properties': {
                     'command': {
@@ -85,7 +85,7 @@ namespace Cmd
             IList<string> validationEvents;
             // The schema rejects keys other than command, sudo and sudoPassword, and requires
             // command.
-            if (!((JToken)parameter.Map).IsValid(openapi, out validationEvents))
+            if (!((JToken)parameter.Map).IsValid(schema, out validationEvents))
             {
                 // Every validation message is logged before the single exception is thrown, so all
                 // problems show up in one pass.
@@ -104,20 +104,20 @@ namespace Cmd
             Lint(sandbox, parameter);
             sandbox.GetLoggingManager();
 
-            sandbox.GetLoggingManager().Info(ILogging.channelDefault, "run cmd plugin");
+            sandbox.GetLoggingManager().Info(LoggingManager.channelDefault, "run cmd plugin");
             // The plugin name is the last path segment of SHELL, so "/bin/bash" becomes "bash" and
             // the command goes to the "bash" plugin; an unset SHELL is reported as such.
-            var m = (Environment.GetEnvironmentVariable("SHELL") ?? throw new Exception("SHELL is not set, so no shell plugin can be chosen")).Split('/');
-            var shell = m[m.Length - 1];
+            var shellPath = (Environment.GetEnvironmentVariable("SHELL") ?? throw new Exception("SHELL is not set, so no shell plugin can be chosen")).Split('/');
+            var shell = shellPath[shellPath.Length - 1];
             try
             {
-                sandbox.GetLoggingManager().Info(ILogging.channelDefault, "use plugin " + shell + " if available");
+                sandbox.GetLoggingManager().Info(LoggingManager.channelDefault, "use plugin " + shell + " if available");
                 // Any failure from the shell plugin is logged and rethrown, so the step fails.
                 sandbox.RunPlugin(shell, parameter);
             }
             catch (Exception e)
             {
-                sandbox.GetLoggingManager().Error(ILogging.channelDefault, "plugin cmd : " + e.Message);
+                sandbox.GetLoggingManager().Error(LoggingManager.channelDefault, "plugin cmd : " + e.Message);
                 throw;
             }
         }

@@ -91,10 +91,10 @@ namespace Helm
     
     private void install(Mivavia.Taskrunner.Plugin.V1.ISandbox sandbox, Mivavia.Fio.ITree parameter)
     {
-      string yamltraefik = String.Empty;
+      string chartTgz = String.Empty;
       try
       {
-        yamltraefik = (string)parameter.GetElement("tgz");
+        chartTgz = (string)parameter.GetElement("tgz");
       }
       catch (Exception e)
       {
@@ -102,7 +102,7 @@ namespace Helm
         return;
       }
       
-      string namepspace = String.Empty;
+      string kubenamespace = String.Empty;
       try
       {
         Mivavia.Fio.ITree config = (Mivavia.Fio.ITree)sandbox.GetVariable("config");
@@ -111,13 +111,13 @@ namespace Helm
         // package "web" gives "prod", while config "default" with package "web" gives "web".
         if (config.GetAllKeys().Contains("namespace"))
         {
-          namepspace = config.GetElement("namespace");
+          kubenamespace = config.GetElement("namespace");
         }
-        if (String.IsNullOrEmpty(namepspace) || namepspace.Equals("default"))
+        if (String.IsNullOrEmpty(kubenamespace) || kubenamespace.Equals("default"))
         {
           if (parameter.GetAllKeys().Contains("namespace"))
           {
-            namepspace = (string)parameter.GetElement("namespace");
+            kubenamespace = (string)parameter.GetElement("namespace");
           }
         }
       }
@@ -128,7 +128,7 @@ namespace Helm
       }
       // An empty namespace leaves out the --namespace flag below, so helm falls back to its own
       // default namespace.
-      if (String.IsNullOrEmpty(namepspace))
+      if (String.IsNullOrEmpty(kubenamespace))
       {
         sandbox.GetLoggingManager().Debug1("plugin-helm", "Will use default namespace", false);
       }
@@ -176,22 +176,22 @@ namespace Helm
         sandbox.GetLoggingManager().Debug1("plugin-helm", "No values for helm chart found", false);
       }
       
-      sandbox.GetLoggingManager().Debug1("plugin-helm", "yaml-params: " + yamltraefik + " --- " + values + " --- " + namepspace, false);
+      sandbox.GetLoggingManager().Debug1("plugin-helm", "yaml-params: " + chartTgz + " --- " + values + " --- " + kubenamespace, false);
       
       // This check runs after the values string is built, so the working path prefixed to each
       // values file is checked as well. Any rejection aborts before a command is built.
-      if (!IsSafeArgument(absworkingpath) || !IsSafeArgument(yamltraefik) || !IsSafeArgument(namepspace) || !IsSafeArgument(deploymentName) || !IsSafeArgument(values))
+      if (!IsSafeArgument(absworkingpath) || !IsSafeArgument(chartTgz) || !IsSafeArgument(kubenamespace) || !IsSafeArgument(deploymentName) || !IsSafeArgument(values))
       {
         sandbox.GetLoggingManager().Error("plugin-helm", "Invalid characters in parameters.", false);
         return;
       }
       
       // The chart path is always relative to the working path read in Run.
-      string tgz = Quote(absworkingpath + "/" + yamltraefik);
+      string tgz = Quote(absworkingpath + "/" + chartTgz);
       
       string commandString = string.Empty;
       // An empty chart name is logged but does not throw. No command is run in that case.
-      if (String.IsNullOrEmpty(yamltraefik))
+      if (String.IsNullOrEmpty(chartTgz))
       {
         sandbox.GetLoggingManager().Error("plugin-helm", "No chart tgz found.", false);
       }
@@ -200,17 +200,17 @@ namespace Helm
         // Without a deployment name, helm is asked to generate a release name.
         if (String.IsNullOrEmpty(deploymentName))
         {
-          if (!String.IsNullOrEmpty(namepspace))
+          if (!String.IsNullOrEmpty(kubenamespace))
           {
             if (!String.IsNullOrEmpty(values))
             {
               // Install adds --create-namespace so a namespace that does not exist yet is created.
               // Upgrade and delete never pass this flag.
-              commandString = "helm install --generate-name --namespace " + Quote(namepspace) + " --create-namespace " + tgz + quotedValues;
+              commandString = "helm install --generate-name --namespace " + Quote(kubenamespace) + " --create-namespace " + tgz + quotedValues;
             }
             else
             {
-              commandString = "helm install --generate-name --namespace " + Quote(namepspace) + " --create-namespace " + tgz;
+              commandString = "helm install --generate-name --namespace " + Quote(kubenamespace) + " --create-namespace " + tgz;
             }
           }
           else
@@ -227,17 +227,17 @@ namespace Helm
         }
         else
         {
-          if (!String.IsNullOrEmpty(namepspace))
+          if (!String.IsNullOrEmpty(kubenamespace))
           {
             if (!String.IsNullOrEmpty(values))
             {
               // Argument order is release name, namespace flags, chart path, then the values
               // flags.
-              commandString = "helm install " + Quote(deploymentName)  + " --namespace " + Quote(namepspace) + " --create-namespace " + tgz + quotedValues;
+              commandString = "helm install " + Quote(deploymentName)  + " --namespace " + Quote(kubenamespace) + " --create-namespace " + tgz + quotedValues;
             }
             else
             {
-              commandString = "helm install " + Quote(deploymentName)  + " --namespace " + Quote(namepspace) + " --create-namespace " + tgz;
+              commandString = "helm install " + Quote(deploymentName)  + " --namespace " + Quote(kubenamespace) + " --create-namespace " + tgz;
             }
           }
           else
@@ -282,10 +282,10 @@ namespace Helm
     
     private void upgrade(Mivavia.Taskrunner.Plugin.V1.ISandbox sandbox, Mivavia.Fio.ITree parameter)
     {
-      string yamltraefik = String.Empty;
+      string chartTgz = String.Empty;
       try
       {
-        yamltraefik = (string)parameter.GetElement("tgz");
+        chartTgz = (string)parameter.GetElement("tgz");
       }
       catch (Exception e)
       {
@@ -293,21 +293,21 @@ namespace Helm
         return;
       }
       
-      string namepspace = String.Empty;
+      string kubenamespace = String.Empty;
       try
       {
         Mivavia.Fio.ITree config = (Mivavia.Fio.ITree)sandbox.GetVariable("config");
         if (config.GetAllKeys().Contains("namespace"))
         {
-          namepspace = config.GetElement("namespace");
+          kubenamespace = config.GetElement("namespace");
         }
         // The namespace precedence is the same as in install: config first, then the package value
         // when config is empty or "default".
-        if (String.IsNullOrEmpty(namepspace) || namepspace.Equals("default"))
+        if (String.IsNullOrEmpty(kubenamespace) || kubenamespace.Equals("default"))
         {
           if (parameter.GetAllKeys().Contains("namespace"))
           {
-            namepspace = (string)parameter.GetElement("namespace");
+            kubenamespace = (string)parameter.GetElement("namespace");
           }
         }
       }
@@ -356,9 +356,9 @@ namespace Helm
         sandbox.GetLoggingManager().Debug1("plugin-helm", "No values for helm chart found", false);
       }
       
-      sandbox.GetLoggingManager().Debug1("plugin-helm", "yaml-params: " + yamltraefik + " --- " + values + " --- " + namepspace, false);
+      sandbox.GetLoggingManager().Debug1("plugin-helm", "yaml-params: " + chartTgz + " --- " + values + " --- " + kubenamespace, false);
       
-      if (!IsSafeArgument(absworkingpath) || !IsSafeArgument(yamltraefik) || !IsSafeArgument(namepspace) || !IsSafeArgument(deploymentName) || !IsSafeArgument(values))
+      if (!IsSafeArgument(absworkingpath) || !IsSafeArgument(chartTgz) || !IsSafeArgument(kubenamespace) || !IsSafeArgument(deploymentName) || !IsSafeArgument(values))
       {
         sandbox.GetLoggingManager().Error("plugin-helm", "Invalid characters in parameters.", false);
         return;
@@ -366,7 +366,7 @@ namespace Helm
       
       // Upgrade needs both a chart and an existing release name. Unlike install, it has no
       // generated-name fallback.
-      if (String.IsNullOrEmpty(yamltraefik))
+      if (String.IsNullOrEmpty(chartTgz))
       {
         sandbox.GetLoggingManager().Error("plugin-helm", "No chart tgz found.", false);
       }
@@ -377,19 +377,19 @@ namespace Helm
       else
       {
       
-        string tgz = Quote(absworkingpath + "/" + yamltraefik);
+        string tgz = Quote(absworkingpath + "/" + chartTgz);
         
         string commandString = string.Empty;
         // A namespace that is empty or only whitespace leaves out the --namespace flag here.
-        if (!String.IsNullOrWhiteSpace(namepspace))
+        if (!String.IsNullOrWhiteSpace(kubenamespace))
         {
           if (!String.IsNullOrEmpty(values))
           {
-            commandString = "helm upgrade " + Quote(deploymentName) + " --namespace " + Quote(namepspace)  + " " + tgz + quotedValues;
+            commandString = "helm upgrade " + Quote(deploymentName) + " --namespace " + Quote(kubenamespace)  + " " + tgz + quotedValues;
           }
           else
           {
-            commandString = "helm upgrade " + Quote(deploymentName) + " --namespace " + Quote(namepspace)  + " " + tgz;
+            commandString = "helm upgrade " + Quote(deploymentName) + " --namespace " + Quote(kubenamespace)  + " " + tgz;
           }
         }
         else
@@ -423,10 +423,10 @@ namespace Helm
     
     private void delete(Mivavia.Taskrunner.Plugin.V1.ISandbox sandbox, Mivavia.Fio.ITree parameter)
     {
-      string yamltraefik = String.Empty;
+      string chartTgz = String.Empty;
       try
       {
-        yamltraefik = (string)parameter.GetElement("tgz");
+        chartTgz = (string)parameter.GetElement("tgz");
       }
       catch (Exception e)
       {
@@ -434,19 +434,19 @@ namespace Helm
         return;
       }
       
-      string namepspace = String.Empty;
+      string kubenamespace = String.Empty;
       try
       {
         Mivavia.Fio.ITree config = (Mivavia.Fio.ITree)sandbox.GetVariable("config");
         if (config.GetAllKeys().Contains("namespace"))
         {
-          namepspace = config.GetElement("namespace");
+          kubenamespace = config.GetElement("namespace");
         }
-        if (String.IsNullOrEmpty(namepspace) || namepspace.Equals("default"))
+        if (String.IsNullOrEmpty(kubenamespace) || kubenamespace.Equals("default"))
         {
           if (parameter.GetAllKeys().Contains("namespace"))
           {
-            namepspace = (string)parameter.GetElement("namespace");
+            kubenamespace = (string)parameter.GetElement("namespace");
           }
         }
       }
@@ -467,14 +467,14 @@ namespace Helm
         return;
       }
       
-      if (String.IsNullOrEmpty(namepspace))
+      if (String.IsNullOrEmpty(kubenamespace))
       {
         sandbox.GetLoggingManager().Debug1("plugin-helm", "Will use default namespace", false);
       }
       
       // Only the namespace and release name end up in the uninstall command, so only those two are
       // checked.
-      if (!IsSafeArgument(namepspace) || !IsSafeArgument(deploymentName))
+      if (!IsSafeArgument(kubenamespace) || !IsSafeArgument(deploymentName))
       {
         sandbox.GetLoggingManager().Error("plugin-helm", "Invalid characters in parameters.", false);
         return;
@@ -490,9 +490,9 @@ namespace Helm
         string commandString = string.Empty;
         // A namespace that is empty or only whitespace leaves out the --namespace flag, so helm
         // falls back to its default namespace.
-        if (!String.IsNullOrWhiteSpace(namepspace))
+        if (!String.IsNullOrWhiteSpace(kubenamespace))
         {
-          commandString = "helm uninstall " + Quote(deploymentName) + " --namespace " + Quote(namepspace) + " ";
+          commandString = "helm uninstall " + Quote(deploymentName) + " --namespace " + Quote(kubenamespace) + " ";
         }
         else
         {

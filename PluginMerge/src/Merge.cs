@@ -3,7 +3,7 @@ using System.IO;
 using File = System.IO.File;
 using System.Text;
 using System.Xml;
-using ILogging = Mivavia.Logging.Manager;
+using LoggingManager = Mivavia.Logging.Manager;
 using Mivavia.Taskrunner.Plugin.V1;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,7 +18,7 @@ namespace PluginMerge
     {
         public void Run(ISandbox sandbox, ITree parameter)
         {
-            ILogging logging = sandbox.GetLoggingManager();
+            LoggingManager logging = sandbox.GetLoggingManager();
             ITree config = sandbox.GetVariable("config");
             logging.AddChannel("merge");
             logging.AddChannelObserver("merge", new DefaultObserverStdout());
@@ -43,16 +43,16 @@ namespace PluginMerge
             {
                 logging.Debug1("merge", "file2 is directory");
                 DirectoryInfo d = new DirectoryInfo(file2);
-                List<FileInfo> SList = new List<FileInfo>(d.GetFiles());
-                SList.Sort((IComparer<FileInfo>)new Sorter());
-                foreach (FileInfo fi in SList)
+                List<FileInfo> fileList = new List<FileInfo>(d.GetFiles());
+                fileList.Sort((IComparer<FileInfo>)new Sorter());
+                foreach (FileInfo fi in fileList)
                 {
                     Console.WriteLine("Filename: " + fi.Name + " Date: " + fi.CreationTime);
                 }
                 //read file 2,3,4...
-                if (SList.Count > 0)
+                if (fileList.Count > 0)
                 {
-                    foreach (FileInfo fi in SList)
+                    foreach (FileInfo fi in fileList)
                     {
                         string activeFile = fi.FullName;
                         Dos2Unix(activeFile);

@@ -42,10 +42,10 @@ public class V1 : IPlugin
                 ],
             }
             """;
-        var settlementSchema = JSchema.Parse(schema);
+        var jsonSchema = JSchema.Parse(schema);
         // The cast assumes the parameter map is a JToken.
         var paramJson = (JToken)parameter.Map;
-        if (!paramJson.IsValid(settlementSchema, out IList<string> errMessages))
+        if (!paramJson.IsValid(jsonSchema, out IList<string> errMessages))
         {
             // Every validation message is logged before the single exception is thrown.
             foreach (var msg in errMessages)

@@ -15,7 +15,7 @@ namespace Mivavia.Fio
     {
         public string SchemaKey { get; set; }
         private ITree valMap;
-        private IDictionary<string, JSchema> schema;
+        private IDictionary<string, JSchema> schemata;
         private Manager log;
 
 
@@ -32,18 +32,18 @@ namespace Mivavia.Fio
 
         public void SetSchemata(IDictionary<string, JSchema> schemata)
         {
-            schema = schemata;
+            this.schemata = schemata;
         }
-        public bool Validate(string schemaJson)
+        public bool Validate(string schema)
         {
             // An unknown schema name throws KeyNotFoundException. It does not return false.
-            var iSchemaJson = schema[schemaJson];
+            var jsonSchema = schemata[schema];
             var valToken = valMap.Map;
             if (valToken is null)
             {
                 return false;
             }
-            var valid= valToken.IsValid(iSchemaJson);
+            var valid= valToken.IsValid(jsonSchema);
             return valid;
 
 

@@ -70,14 +70,14 @@ namespace Mivavia.Taskrunner
             return list;
         }
 
-        private Assembly LoadPlugin(string absSoPaths)
+        private Assembly LoadPlugin(string pluginPath)
         {
-            Log.Debug1(Logging.Manager.channelDefault, "Load Plugin from: \"" + absSoPaths + "\"");
+            Log.Debug1(Logging.Manager.channelDefault, "Load Plugin from: \"" + pluginPath + "\"");
 
             // Each file gets its own load context, so each plugin resolves its own dependencies.
             // The assembly name is the file name without its extension.
-            PluginLoadContext loadContext = new PluginLoadContext(absSoPaths);
-            return loadContext.LoadFromAssemblyName(new AssemblyName(Path.GetFileNameWithoutExtension(absSoPaths)));
+            PluginLoadContext loadContext = new PluginLoadContext(pluginPath);
+            return loadContext.LoadFromAssemblyName(new AssemblyName(Path.GetFileNameWithoutExtension(pluginPath)));
         }
 
         private IPluginInfo CreatePlugin(Assembly assembly)

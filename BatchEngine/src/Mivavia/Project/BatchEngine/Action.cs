@@ -73,13 +73,13 @@ namespace Mivavia.Project.BatchEngine
                 // A .batch package is extracted into a workspace, and its batch.yaml then replaces
                 // the incoming stream as the definition.
                 Workspace.Info info = this.workspace.CreateAndExtractTgz("lint", fs);
-                String S = $"{info.Path}{Path.DirectorySeparatorChar}batch.yaml";
-                if (!File.Exists(S))
+                String batchYaml = $"{info.Path}{Path.DirectorySeparatorChar}batch.yaml";
+                if (!File.Exists(batchYaml))
                 {
-                    Log.Error("default", $"BatchEngine missing batch.yaml inside {S}");
+                    Log.Error("default", $"BatchEngine missing batch.yaml inside {batchYaml}");
                     return;
                 }
-                fs = File.OpenRead(S);
+                fs = File.OpenRead(batchYaml);
             }
             bs = this.ValidateHasAPIVersion(fs);
             string ApiVersion = (string)bs.Tree.GetElement("apiversion");
@@ -116,13 +116,13 @@ namespace Mivavia.Project.BatchEngine
             if (IsBatchPackage(fs))
             {
                 info=this.workspace.CreateAndExtractTgz("run", fs);
-                String S = $"{info.Path}{Path.DirectorySeparatorChar}batch.yaml";
-                if (!File.Exists(S))
+                String batchYaml = $"{info.Path}{Path.DirectorySeparatorChar}batch.yaml";
+                if (!File.Exists(batchYaml))
                 {
-                    Log.Error("default", $"BatchEngine missing batch.yaml inside {S}");
+                    Log.Error("default", $"BatchEngine missing batch.yaml inside {batchYaml}");
                     return;
                 }
-                fs = File.OpenRead(S);
+                fs = File.OpenRead(batchYaml);
             }
             bs = this.ValidateHasAPIVersion(fs);
             string ApiVersion = (string)bs.Tree.GetElement("apiversion");

@@ -20,14 +20,13 @@ namespace Mivavia.Project.BatchEngine
         /// </summary>
         public void CopyFile(string src)
         {
-            string Part1 = $"{System.IO.Directory.GetCurrentDirectory()}{System.IO.Path.DirectorySeparatorChar}{src}";
-            if (!System.IO.File.Exists(Part1))
+            string sourceFileName = $"{System.IO.Directory.GetCurrentDirectory()}{System.IO.Path.DirectorySeparatorChar}{src}";
+            if (!System.IO.File.Exists(sourceFileName))
             {
                 Log.Error("default", $"File: {src} is missing.");
                 return;
             }
 
-            string sourceFileName = $"{System.IO.Directory.GetCurrentDirectory()}{System.IO.Path.DirectorySeparatorChar}{src}";
             string destFileName = $"{System.IO.Directory.GetCurrentDirectory()}{System.IO.Path.DirectorySeparatorChar}{src.Split("/").Last()}";
             System.IO.File.Copy(sourceFileName, destFileName);
         }

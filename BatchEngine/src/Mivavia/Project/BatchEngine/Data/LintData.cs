@@ -5,29 +5,29 @@ using System;
 namespace Mivavia.Project.BatchEngine.Data
 {
     /// <summary>
-    /// Like BuildData but also holds the workspace Manager that the lint pass uses.
+    /// Like BuildData but also holds the taskrunner Manager that the lint pass uses.
     /// </summary>
     class LintData
     {
         readonly string apiversion = string.Empty;
         readonly IFile fiofile;
-        readonly Manager batchEngine;
+        readonly Manager taskrunner;
         bool finish = false;
 
         public string APIVersion { get { return apiversion; } }
         public IFile FIOFile { get { return fiofile; } }
-        public Manager BatchEngine { get { return batchEngine; } }
+        public Manager Taskrunner { get { return taskrunner; } }
 
         /// <summary>
         /// Rejects an empty apiversion; a null apiversion fails on Length before this check can
         /// report it.
         /// </summary>
-        public LintData(string apiversion, IFile fiofile, Manager batchengine)
+        public LintData(string apiversion, IFile fiofile, Manager taskrunner)
         {
             if (apiversion.Length == 0) { throw new ArgumentNullException("apiversion is empty"); }
             this.apiversion = apiversion;
             this.fiofile = fiofile;
-            this.batchEngine = batchengine;
+            this.taskrunner = taskrunner;
         }
 
         public void Finish()

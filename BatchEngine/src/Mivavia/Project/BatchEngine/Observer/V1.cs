@@ -61,8 +61,8 @@ namespace Mivavia.Project.BatchEngine.Observer
                         foreach (var f in nfile)
                         {
                             var fname = (string)file.Value.GetElement(f);
-                            var fpas = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar.ToString() + fname;
-                            if (!System.IO.File.Exists(fpas))
+                            var sourcefilePath = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar.ToString() + fname;
+                            if (!System.IO.File.Exists(sourcefilePath))
                             {
                                 Log.Error("default", "File: " + fname + " is missing.");
                                 // A missing file stops the build with no archive written.
@@ -71,7 +71,6 @@ namespace Mivavia.Project.BatchEngine.Observer
                             }
 
                             Log.Debug1("default", "add IncludeFiles " + fname);
-                            string sourcefilePath = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar.ToString() + fname;
                             // Dictionary.Add throws if the same file name is listed twice.
                             fileList.Add(fname, sourcefilePath);
                         }
@@ -80,10 +79,10 @@ namespace Mivavia.Project.BatchEngine.Observer
             }
 
             var FileName = (string)value.FIOFile.Tree.GetElement("name");
-            var sourceFilePath1 = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar.ToString() + "batch.yaml";
+            var batchFilePath = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar.ToString() + "batch.yaml";
             // The description itself is always packed under the fixed entry name "batch.yaml". It
             // is read from the working directory, so the build has to run where that file sits.
-            fileList.Add("batch.yaml", sourceFilePath1);
+            fileList.Add("batch.yaml", batchFilePath);
             Log.Debug1("default", "Compress to .batch file");
             // For example, name "demo" produces "demo.batch" in the working directory.
             var targetFilePath = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar.ToString() + FileName + ".batch";
@@ -119,8 +118,8 @@ namespace Mivavia.Project.BatchEngine.Observer
                         foreach (var f in nfile)
                         {
                             var fname = (string)file.Value.GetElement(f);
-                            var fpas = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar.ToString() + fname;
-                            if (!System.IO.File.Exists(fpas))
+                            var sourcefilePath = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar.ToString() + fname;
+                            if (!System.IO.File.Exists(sourcefilePath))
                             {
                                 Log.Error("default", "File: " + fname + " is missing.");
                             }
@@ -130,10 +129,10 @@ namespace Mivavia.Project.BatchEngine.Observer
             }
 
             Log.Debug1(Manager.channelDefault, "Calling the taskrunner");
-            ITree inputsHelmrelease = new Tree();
+            ITree inputsrun = new Tree();
             // Only the "run" steps are passed to the linter plugin.
-            inputsHelmrelease.SetList("run", value.FIOFile.Tree.GetList("run"));
-            value.BatchEngine.RunPlugin<bool>("batchlint", inputsHelmrelease);
+            inputsrun.SetList("run", value.FIOFile.Tree.GetList("run"));
+            value.Taskrunner.RunPlugin<bool>("batchlint", inputsrun);
             value.Finish();
         }
         
@@ -199,16 +198,16 @@ namespace Mivavia.Project.BatchEngine.Observer
 
             // This reads the shared "config" variable, adds "_template" to it, and writes it back
             // before the plugins run, so they can see the template.
-            var config = (Tree)value.BatchEngine.GetVariable("config");
+            var config = (Tree)value.Taskrunner.GetVariable("config");
             config.SetSubTree("_template", outputtmp.Tree);
-            value.BatchEngine.SetVariable("config", config);
+            value.Taskrunner.SetVariable("config", config);
 
             Log.Debug1(Manager.channelDefault, "Calling the taskrunner");
             ITree inputsrun = new Tree();
             inputsrun.SetList("run", value.FIOFile.Tree.GetList("run"));
-            value.BatchEngine.RunPlugin<bool>("batchlint", inputsrun);
+            value.Taskrunner.RunPlugin<bool>("batchlint", inputsrun);
             // The steps are linted first and then run, both with the same input tree.
-            value.BatchEngine.RunPlugin<NoResponse>("batchrun", inputsrun);
+            value.Taskrunner.RunPlugin<NoResponse>("batchrun", inputsrun);
             value.Finish();
         }
 

@@ -54,8 +54,8 @@ namespace Mivavia.Project.BatchEngine.Observer
                     foreach (var key in outputImport.GetAllKeys())
                     {
                         var fname = (string)outputImport.GetElement(key);
-                        var fpas = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar.ToString() + fname;
-                        if (!System.IO.File.Exists(fpas))
+                        var sourcefilePath = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar.ToString() + fname;
+                        if (!System.IO.File.Exists(sourcefilePath))
                         {
                             Log.Error("default", "File: " + fname + " is missing.");
                             value.Finish();
@@ -63,7 +63,6 @@ namespace Mivavia.Project.BatchEngine.Observer
                         }
 
                         Log.Debug1("default", "add IncludeFiles " + fname);
-                        string sourcefilePath = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar.ToString() + fname;
                         // The path is rewritten relative to the parent directory. The rewritten
                         // map is then stored under "import", so the packed description refers to
                         // the included files by that path.
@@ -114,8 +113,8 @@ namespace Mivavia.Project.BatchEngine.Observer
                 foreach (var key in files.GetAllKeys())
                 {
                     var fname = (string)files.GetElement(key);
-                    var fpas = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar.ToString() + fname;
-                    if (!System.IO.File.Exists(fpas))
+                    var sourcefilePath = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar.ToString() + fname;
+                    if (!System.IO.File.Exists(sourcefilePath))
                     {
                         Log.Error("default", "File: " + fname + " is missing.");
                     }
@@ -123,9 +122,9 @@ namespace Mivavia.Project.BatchEngine.Observer
             }
 
             Log.Debug1(Manager.channelDefault, "Calling the taskrunner");
-            ITree inputsHelmrelease = new Tree();
-            inputsHelmrelease.SetList("run", value.FIOFile.Tree.GetList("run"));
-            value.BatchEngine.RunPlugin<bool>("batchlint", inputsHelmrelease);
+            ITree inputsrun = new Tree();
+            inputsrun.SetList("run", value.FIOFile.Tree.GetList("run"));
+            value.Taskrunner.RunPlugin<bool>("batchlint", inputsrun);
             value.Finish();
         }
 
@@ -175,10 +174,10 @@ namespace Mivavia.Project.BatchEngine.Observer
                 outputtmp.Tree.SetSubTree("includes", TopTree);
 
             }
-            var config = (Tree)value.BatchEngine.GetVariable("config");
+            var config = (Tree)value.Taskrunner.GetVariable("config");
             Log.Debug3(Manager.channelDefault, outputtmp.Tree.Map.ToString());
             config.SetSubTree("_template", outputtmp.Tree);
-            value.BatchEngine.SetVariable("config", config);
+            value.Taskrunner.SetVariable("config", config);
 
 
             Log.Debug1(Manager.channelDefault, "Calling the taskrunner");
@@ -188,8 +187,8 @@ namespace Mivavia.Project.BatchEngine.Observer
             {
                 ITree inputsrun = new Tree();
             inputsrun.SetList("run", value.FIOFile.Tree.GetList("run"));
-            value.BatchEngine.RunPlugin<bool>("batchlint", inputsrun);
-            value.BatchEngine.RunPlugin<NoResponse>("batchrun", inputsrun);
+            value.Taskrunner.RunPlugin<bool>("batchlint", inputsrun);
+            value.Taskrunner.RunPlugin<NoResponse>("batchrun", inputsrun);
              }
             value.Finish();
         }
