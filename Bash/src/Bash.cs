@@ -6,7 +6,6 @@ using Mivavia.Taskrunner.Plugin.V1;
 namespace Bash;
 
 class BashLogic {
-    private ISandbox tmpSandbox;
     public string Name { get; set;}
     public BashLogic() {
         this.Name = "bash";

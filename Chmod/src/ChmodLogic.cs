@@ -37,10 +37,8 @@ namespace Chmod
             // Build new parameter tree for the cmd plugin.
             IFile file = sandbox.NewFio();
 
-            // Create string to hold command
-            string command = cmd;
             // The cmd plugin reads the command from the "command" element of this new tree.
-            file.Tree.SetElement("command",command);
+            file.Tree.SetElement("command",cmd);
 
             // Call the plugin cmd; any error is printed and rethrown
             try{

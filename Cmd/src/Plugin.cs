@@ -85,7 +85,7 @@ namespace Cmd
             IList<string> validationEvents;
             // The schema rejects keys other than command, sudo and sudoPassword, and requires
             // command.
-            if (!((JToken)parameter.Map).IsValid(schema, out validationEvents))
+            if (!parameter.Map.IsValid(schema, out validationEvents))
             {
                 // Every validation message is logged before the single exception is thrown, so all
                 // problems show up in one pass.
@@ -102,7 +102,6 @@ namespace Cmd
             // Parameters are validated before anything runs, so invalid settings never reach the
             // shell plugin.
             Lint(sandbox, parameter);
-            sandbox.GetLoggingManager();
 
             sandbox.GetLoggingManager().Info(LoggingManager.channelDefault, "run cmd plugin");
             // The plugin name is the last path segment of SHELL, so "/bin/bash" becomes "bash" and

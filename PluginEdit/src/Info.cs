@@ -29,9 +29,8 @@ namespace PluginEdit
         public IList<int> GetVersionInfo(IList<int> versionList)
         {
             // Adds 1 to the list passed in and returns that same list rather than a copy.
-            var result = versionList;
-            result.Add(1);
-            return result;
+            versionList.Add(1);
+            return versionList;
         }
     }
 }

@@ -7,7 +7,6 @@ using LoggingManager = Mivavia.Logging.Manager;
 using Mivavia.Taskrunner.Plugin.V1;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using System.Xml.Linq;
 using Mivavia.Fio;
 using Mivavia.Logging;
@@ -44,7 +43,7 @@ namespace PluginMerge
                 logging.Debug1("merge", "file2 is directory");
                 DirectoryInfo d = new DirectoryInfo(file2);
                 List<FileInfo> fileList = new List<FileInfo>(d.GetFiles());
-                fileList.Sort((IComparer<FileInfo>)new Sorter());
+                fileList.Sort(new Sorter());
                 foreach (FileInfo fi in fileList)
                 {
                     Console.WriteLine("Filename: " + fi.Name + " Date: " + fi.CreationTime);

@@ -70,7 +70,6 @@ public class TemplateLogic
             // that Scriban can read.
             var json = outFio.Writer.Serialize("json");
             inputJsonString = Encoding.UTF8.GetString(json);
-            IFile tmplFio = sandbox.NewFio();
             string templateString = string.Empty;
             string templatePath = System.IO.Path.Combine(Directory.GetCurrentDirectory(),tmplateFileString);
             string parentTemplatePath = System.IO.Path.Combine(Directory.GetCurrentDirectory(), "..", tmplateFileString);
@@ -136,7 +135,6 @@ public class TemplateLogic
         string tmplString = string.Empty;
         try
         {
-            IFile tmplFio = sandbox.NewFio();
             // Same lookup order as the other path: working folder, then parent folder.
             if (File.Exists(Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar + tmplateFileString))
             {

@@ -43,8 +43,7 @@ public class V1 : IPlugin
             }
             """;
         var jsonSchema = JSchema.Parse(schema);
-        // The cast assumes the parameter map is a JToken.
-        var paramJson = (JToken)parameter.Map;
+        var paramJson = parameter.Map;
         if (!paramJson.IsValid(jsonSchema, out IList<string> errMessages))
         {
             // Every validation message is logged before the single exception is thrown.

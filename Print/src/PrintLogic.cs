@@ -21,7 +21,6 @@ namespace Print
     public void Run(ISandbox sandbox, ITree parameter)
     {
       sandbox.GetLoggingManager().AddChannel("plugin-print", LoggingLevel.Info);
-      var dbg = sandbox.GetLoggingManager();
       // The observer sends "plugin-print" output to standard output.
       sandbox.GetLoggingManager().AddChannelObserver("plugin-print",new DefaultObserverStdout());
       sandbox.GetLoggingManager().Info(Manager.channelDefault,(parameter.GetElement("message")).ToString());

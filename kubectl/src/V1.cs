@@ -69,7 +69,7 @@ namespace kubectl;
               'required': ['operation'] 
             }");
 
-            var contract = (JToken)parameter.Map;
+            var contract = parameter.Map;
 
             // Every schema error is logged before one exception stops the run.
             if (!contract.IsValid(rules, out IList<string> errorMessages))

@@ -431,11 +431,9 @@ namespace Mivavia.Fio
             var nodes = new Dictionary<string, string>();
 
             // The root is read as it is, so a tree whose Map is a JArray gives the keys of its items.
-            var myObj = Map;
-
             // ParseJson fills nodes with flattened paths, each ending in ".". Values found under
             // the same path are joined with "|".
-            _ = ParseJson(myObj, nodes);
+            _ = ParseJson(Map, nodes);
 
 
            

@@ -85,7 +85,7 @@ namespace Mivavia.Logging
         {
             string formatted;
             // If the message is one of the log levels where we need to have specific formatting.
-            if (level.GetHashCode() >= 8)
+            if (level >= LoggingLevel.Debug1)
             {
                 // Width 20 leaves one space after the 19-character timestamp.
                 formatted = string.Format("{0, -20} {1, -10} {2}", DateTime.Now.ToString("yyyy-MM-dd HH':'mm':'ss"), level.ToString() + ":", message.GetElement("message"));

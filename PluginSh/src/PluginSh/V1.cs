@@ -56,7 +56,7 @@ public class V1 : IPlugin {
                 ]
             }"
         );
-        JToken json = (JToken)parameter.Map;
+        JToken json = parameter.Map;
         bool valid = json.IsValid(schema, out IList<string> messages);
         if (!valid) {
             foreach (string s in messages) {

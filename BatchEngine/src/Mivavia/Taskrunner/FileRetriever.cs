@@ -82,8 +82,6 @@ namespace Mivavia.Taskrunner
 
         private IPluginInfo CreatePlugin(Assembly assembly)
         {
-            int count = 0;
-
             foreach (Type type in assembly.GetTypes())
             {
                 if (typeof(IPluginInfo).IsAssignableFrom(type))
@@ -93,7 +91,6 @@ namespace Mivavia.Taskrunner
                     IPluginInfo result = Activator.CreateInstance(type) as IPluginInfo;
                     if (result != null)
                     {
-                        count++;
                         return result;
                     }
                 }

@@ -51,8 +51,7 @@ namespace Mivavia.Taskrunner
 
         public ITree GetVariable(string key)
         {
-            ITree ret = varstore.GetSubTree(key);
-            return ret;
+            return varstore.GetSubTree(key);
         }
 
         public void SetVariable(string key, dynamic value)

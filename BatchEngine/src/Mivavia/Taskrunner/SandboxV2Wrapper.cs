@@ -16,9 +16,7 @@ namespace Mivavia.Taskrunner
         }
         public void SetVariable(string name, object parameter)
         {
-            // The cast to dynamic defers overload choice on SetVariable to runtime, so the
-            // overload matching the value's actual type is used rather than the object one.
-            sandbox.SetVariable(name, (dynamic)parameter);
+            sandbox.SetVariable(name, parameter);
         }
         public T RunPlugin<T>(string name, Fio.ITree parameter)
         {

@@ -25,19 +25,15 @@ namespace Mivavia.Project.BatchEngine
         /// </summary>
         public Action(string pluginfolder, Workspace.Manager workspace,Fio.Tree varConfig)
         {
-            Log = Logging.Manager.Instance;
             this.taskrunner = new Taskrunner.Manager(pluginfolder);
             // The config tree is stored as the taskrunner variable "config"; Run later reads it
             // back, adds merged-file and path entries, and stores it again.
             this.taskrunner.SetVariable("config", varConfig);
             this.workspace = workspace;
-            this.ObservableBuild = new Observable.Build();
             this.ObservableBuild.Subscribe(new Observer.V1());
             this.ObservableBuild.Subscribe(new Observer.V2());
-            this.ObservableLint = new Observable.Lint();
             this.ObservableLint.Subscribe(new Observer.V1());
             this.ObservableLint.Subscribe(new Observer.V2());
-            this.ObservableRun = new Observable.Run();
             this.ObservableRun.Subscribe(new Observer.V1());
             this.ObservableRun.Subscribe(new Observer.V2());
         }
@@ -108,7 +104,6 @@ namespace Mivavia.Project.BatchEngine
         /// </summary>
         public void Run(FileStream fs, List<FileStream> list,string runDir)
         {
-            var def=new Formats.Definition();
             string currentDirectory = System.IO.Directory.GetCurrentDirectory();
             Log.Info("default", "BatchEngine Run process start");
             Workspace.Info info = null;

@@ -152,8 +152,7 @@ namespace Mivavia.Project.BatchEngine.Observer
                 ITree TopTree = new Tree();
                 if (toplevel.GetAllKeys().FirstOrDefault(s => s.Contains("files")) != null)
                 {
-                    ITree files = new Tree();
-                    files = toplevel.GetSubTree("files");
+                    ITree files = toplevel.GetSubTree("files");
                     foreach (var file in files.GetAllKeys())
                     {
                         var sourcefile = (string)files.GetElement(file);
