@@ -119,11 +119,11 @@ namespace Mivavia.Fio
                 .JsonCompatible()
                 .Build();
 
-            var jsonString = new StringWriter();
-            serializer.Serialize(jsonString, yamlObject);
-            var jsonString1 = jsonString.ToString();
+            var jsonWriter = new StringWriter();
+            serializer.Serialize(jsonWriter, yamlObject);
+            var jsonString = jsonWriter.ToString();
 
-            var retVal = TryRead(System.Text.Encoding.UTF8.GetBytes(jsonString1));
+            var retVal = TryRead(System.Text.Encoding.UTF8.GetBytes(jsonString));
 
             if (retVal != null)
             {
@@ -133,7 +133,7 @@ namespace Mivavia.Fio
             else
             {
 
-                log.Error("fio", $"[DeserializationError] Could not convert file to object: " + jsonString1);
+                log.Error("fio", $"[DeserializationError] Could not convert file to object: " + jsonString);
                 throw new Exception();
             }
 
