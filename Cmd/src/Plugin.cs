@@ -1,7 +1,6 @@
 using Mivavia.Fio;
 using LoggingManager = Mivavia.Logging.Manager;
 using Mivavia.Taskrunner.Plugin.V1;
-using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Schema;
 using System;
 using System.Collections.Generic;

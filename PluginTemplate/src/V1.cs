@@ -1,7 +1,6 @@
 namespace PluginTemplate;
 
 using System.Reflection;
-using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Schema;
 using Mivavia.Taskrunner.Plugin.V1;
 using Mivavia.Fio;

@@ -1,7 +1,6 @@
 using System.Reflection;
 using Mivavia.Fio;
 using Mivavia.Taskrunner.Plugin.V1;
-using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Schema;
 
 
